@@ -1,0 +1,18 @@
+using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
+using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Xamarin.Forms.Xaml;
+
+namespace Dentista.LORVIREN.App
+{
+    [XamlFilePath("App.xaml")]
+    public partial class Forms : Xamarin.Forms.Application
+    {
+        /// <summary>
+        /// Application subclass for the app; this constructor performs no setup.
+        /// </summary>
+        public Forms()
+        {
+        }
+    }
+}

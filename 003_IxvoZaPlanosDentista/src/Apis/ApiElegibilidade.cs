@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using IxvoZa.Core;
+using IxvoZa.Core.Http;
+using IxvoZa.Core.Models;
+
+
+namespace IxvoZa.Planos.Dentista.Apis
+{
+    /// <summary>
+    /// Eligibility and face biometrics lookups for beneficiaries.
+    /// </summary>
+    public class ApiElegibilidade : APIBase
+    {
+        /// <summary>
+        /// Both calls must succeed; holders from the first route come first, followed by dependants
+        /// from the second.
+        /// </summary>
+        public async Task<List<DadosCliente>> recuperaDadosCliente(string tipo, string valor )
+        {
+            var httpRetorno = await this.httpRequisicao.post($"/elegibilidadeBenef?token={BaseApp.usuarioLogado.tokenSessao}&tipo={tipo}&valor={valor}");
+            var retornoA     = JsonConvert.DeserializeObject<ApiRetorno>(httpRetorno.conteudo);
+
+            if (retornoA.verdadeiro)
+            {
+
+                // This request is only sent after the first one succeeds, so a failure there skips
+                // it.
+                httpRetorno = await this.httpRequisicao.post($"/elegibilidadedependente?token={BaseApp.usuarioLogado.tokenSessao}&tipo={tipo}&valor={valor}");
+                var retornoB = JsonConvert.DeserializeObject<ApiRetorno>(httpRetorno.conteudo);
+
+                if (retornoB.verdadeiro)
+                {
+                    var listaA = new List<DadosCliente>();
+                    var listaB = new List<DadosCliente>();
+
+                    foreach (var itemRetorno in retornoA.conteudo as Newtonsoft.Json.Linq.JArray)
+                        listaA.Add(itemRetorno.ToObject<DadosCliente>());
+
+                    foreach (var itemRetorno in retornoB.conteudo as Newtonsoft.Json.Linq.JArray)
+                        listaB.Add(itemRetorno.ToObject<DadosCliente>());
+
+                    listaA.AddRange(listaB);
+                    return listaA;
+                }
+                else
+                    throw new Exception(retornoB.mensagem);
+            }
+            else
+                throw new Exception(retornoA.mensagem);   
+        }
+
+        /// <summary>
+        /// Queries face biometrics with document, registration and birth date.
+        /// </summary>
+        public async Task<Core.BiometriaFacial.Resultado> consultaBiometriaFacial(Core.Models.UsuarioConsultaBiometriaFacial usuarioConsultaBiometriaFacial)
+        {
+             var token = BaseApp.usuarioLogado.tokenSessao;
+            var httpRetorno = await this.httpRequisicao.post($"/consultaBiometriaFacial?token={token}&documento={usuarioConsultaBiometriaFacial.cpf}&matricula={usuarioConsultaBiometriaFacial.matricula}&nascimento={usuarioConsultaBiometriaFacial.nascimento}");
+
+            var retorno     = JsonConvert.DeserializeObject<ApiRetorno>(httpRetorno.conteudo);
+
+            // verdadeiro is not checked, so a failed reply is parsed as well; null conteudo makes
+            // ToString throw.
+            return JsonConvert.DeserializeObject<Core.BiometriaFacial.Resultado>(retorno.conteudo.ToString());
+        }
+    }
+}

@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Input;
+using IxvoZa.Core.Apis;
+using IxvoZa.Core.Infra;
+using IxvoZa.Planos.Dentista.Apis;
+using IxvoZa.Core.Models;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+namespace IxvoZa.Planos.Dentista.ViewModels
+{
+    /// <summary>
+    /// Lets a dentist linked to several clinics choose which branch the session uses.
+    /// </summary>
+    public class TrocarClinicaViewModel : PageViewModel
+    {
+        public TrocarClinicaViewModel() {
+            inicializador();
+        }
+
+        public ICommand TrocarClinica { get; set; }
+
+        private void inicializador()
+        {
+            TrocarClinica = new Command(OnTrocarClinica);
+        }
+
+        public async void OnTrocarClinica()
+        {
+            try
+            {
+                this.ExibirCaixaProcessamento();
+
+                ApiFilial apiFilial = new ApiFilial();
+
+                //Alteração para retornar as filials do dentista, caso tenha mais que uma ativará o enable do botão para troca de clinica e abrirá um actionsheet com as clinicas
+                List<Filial> filiais = await apiFilial.filialsUsuarioLogado();
+                Filial filial = new Filial();
+                Usuario usuario = new Usuario();
+                bool biometriaFacialFilial = false;
+
+                // The sheet only appears with more than one branch. With exactly one it is used
+                // directly; with none, FirstOrDefault yields null and filial.id throws.
+                if (filiais.Count > 1)
+                {
+                    string[] options = filiais.Select(f => f.nome).ToArray();
+                    string nomeFilial = "";
+                    nomeFilial = await pagina.DisplayActionSheet("Por favor, Informe a clínica", "Cancelar", null, options);
+                    if (nomeFilial == null || nomeFilial.Equals("Cancelar")) return;
+
+                    // Single throws when two branches share the chosen name.
+                    filial = filiais.Single(f => f.nome.Equals(nomeFilial));
+                }
+                else
+                {
+                    filial = filiais.FirstOrDefault();
+                }
+
+                biometriaFacialFilial = await apiFilial.biometriaFacial(filial.id);
+
+                // A new Usuario replaces the logged-in one, copying the listed fields. Any field
+                // not copied here is reset to its default, so new Usuario fields must be added to
+                // this list.
+                BaseApp.usuarioLogado = new Usuario()
+                {
+                    nome = BaseApp.usuarioLogado.nome,
+                    tokenAutenticacao = BaseApp.usuarioLogado.tokenAutenticacao,
+                    tokenSessao = BaseApp.usuarioLogado.tokenSessao,
+                    agenda = BaseApp.usuarioLogado.agenda,
+                    carteira = BaseApp.usuarioLogado.carteira,
+                    email = BaseApp.usuarioLogado.email,
+                    planos = BaseApp.usuarioLogado.planos,
+                    site = BaseApp.usuarioLogado.site,
+                    telefone = BaseApp.usuarioLogado.telefone,
+                    codigoDependente = BaseApp.usuarioLogado.codigoDependente,
+                    codigoGrauParentesco = BaseApp.usuarioLogado.codigoGrauParentesco,
+                    codigoUsuario = BaseApp.usuarioLogado.codigoUsuario,
+                    cpf = BaseApp.usuarioLogado.cpf,
+                    idPlano = BaseApp.usuarioLogado.idPlano,
+                    dataAtualizacao = BaseApp.usuarioLogado.dataAtualizacao,
+                    listaPlanos = BaseApp.usuarioLogado.listaPlanos,
+                    codigoFilial = filial.id,
+                    trocaFilial = filiais.Count > 1,
+                    biometriaFacialFilial = biometriaFacialFilial
+                };
+                await pagina.DisplayAlert("Sucesso", "Clínica alterada com sucesso", "OK");
+            }
+            catch (Exception e)
+            {
+                if (MainThread.IsMainThread)
+                    await pagina.DisplayAlert("Erro", e.Message, "OK");
+                else // if you want to use something UI related like DisplayAlert, you must wrap it in BeginInvokeOnMainThread
+                    MainThread.BeginInvokeOnMainThread(async () => { await pagina.DisplayAlert("Erro", e.Message, "OK"); });
+            }
+            finally
+            {
+                this.OcultarCaixaProcessamento();
+            }
+        }
+
+    }
+}
