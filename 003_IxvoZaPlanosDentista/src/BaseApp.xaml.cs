@@ -351,6 +351,7 @@ namespace IxvoZa.Planos.Dentista
                                 idPlano = usuarioLogado.idPlano,
                                 dataAtualizacao = usuarioLogado.dataAtualizacao,
                                 listaPlanos = usuarioLogado.listaPlanos,
+                                usuario = usuarioLogado.usuario,
                                 codigoFilial = filial.id,
                                 nomeFilial = filial.nome,
                                 trocaFilial = listaFiliais.Count > 1,

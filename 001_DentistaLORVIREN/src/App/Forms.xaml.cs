@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Dentista.LORVIREN.App
 {
-    [XamlFilePath("App.xaml")]
     public partial class Forms : Xamarin.Forms.Application
     {
         /// <summary>

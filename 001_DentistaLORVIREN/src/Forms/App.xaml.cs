@@ -1,5 +1,6 @@
 using Dentista.LORVIREN.Pages;
 using IxvoZa.Core.Configuracao;
+using Menu = IxvoZa.Core.Configuracao.Menu;
 using IxvoZa.Planos.Dentista;
 using IxvoZa.Planos.Dentista.Apis;
 using System;
@@ -25,9 +26,9 @@ namespace Dentista.LORVIREN.Forms
             return new Configuracoes
             {
                 usarMasterPage = true,
-                webApi = "https://portal.example/mobile/Dentista.svc",
-                webApiV2 = "https://portal.example/v2/api",
-                webApp = "https://portal.example",
+                webApi = enderecoPortal("https://portal.example/mobile/Dentista.svc"),
+                webApiV2 = enderecoPortal("https://portal.example/v2/api"),
+                webApp = enderecoPortal("https://portal.example"),
                 paginaLogin = typeof(PagLogin),
                 pagDocumentacaoProcedimentos = typeof(PagDocumentacaoProcedimentos),
                 aplicacao = new Aplicacao
@@ -48,6 +49,16 @@ namespace Dentista.LORVIREN.Forms
                 }
 
             };
+        }
+
+        /// <summary>
+        /// IXVOZA_PORTAL, when set, holds the address that replaces the portal's in the three
+        /// addresses above; unset, they stay as configured.
+        /// </summary>
+        static string enderecoPortal(string endereco)
+        {
+            var portal = Environment.GetEnvironmentVariable("IXVOZA_PORTAL");
+            return String.IsNullOrEmpty(portal) ? endereco : endereco.Replace("https://portal.example", portal.TrimEnd('/'));
         }
 
         protected override void OnStart()

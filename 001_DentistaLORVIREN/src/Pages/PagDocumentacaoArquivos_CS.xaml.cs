@@ -8,13 +8,11 @@ using Xamarin.Essentials;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 
 namespace Dentista.LORVIREN.Pages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Pages\\PagDocumentacaoArquivos.xaml")]
     public partial class PagDocumentacaoArquivos : ContentPage
     {
         DocumentacaoArquivosViewModel documentacaoArquivosViewModel;

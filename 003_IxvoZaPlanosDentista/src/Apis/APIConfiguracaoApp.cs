@@ -4,7 +4,6 @@ using IxvoZa.Core.Models;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using IxvoZa.Core.Http;
-using IxvoZa.Core.Tables;
 
 namespace IxvoZa.Planos.Dentista.Apis
 {

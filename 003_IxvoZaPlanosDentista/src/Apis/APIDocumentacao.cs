@@ -24,7 +24,7 @@ namespace IxvoZa.Planos.Dentista.Apis
         /// is sent as tipoCadastro to the registration-document route, where dependenteId is
         /// ignored.
         /// </summary>
-        public async Task<List<Documentacao>> recuperar(string gto, int? dependenteId)
+        public async Task<List<Documentacao>> recuperar(string gto, int? dependenteId = null)
         {
             string caminho = "";
 

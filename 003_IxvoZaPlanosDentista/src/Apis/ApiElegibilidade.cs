@@ -53,12 +53,12 @@ namespace IxvoZa.Planos.Dentista.Apis
         }
 
         /// <summary>
-        /// Queries face biometrics with document, registration and birth date.
+        /// Sends the captured face, with the patient's codes, for validation.
         /// </summary>
         public async Task<Core.BiometriaFacial.Resultado> consultaBiometriaFacial(Core.Models.UsuarioConsultaBiometriaFacial usuarioConsultaBiometriaFacial)
         {
              var token = BaseApp.usuarioLogado.tokenSessao;
-            var httpRetorno = await this.httpRequisicao.post($"/consultaBiometriaFacial?token={token}&documento={usuarioConsultaBiometriaFacial.cpf}&matricula={usuarioConsultaBiometriaFacial.matricula}&nascimento={usuarioConsultaBiometriaFacial.nascimento}");
+            var httpRetorno = await this.httpRequisicao.post($"/consultaBiometriaFacial?token={token}&documento={usuarioConsultaBiometriaFacial.cpf}&matricula={usuarioConsultaBiometriaFacial.matricula}&nascimento={usuarioConsultaBiometriaFacial.nascimento}", "application/json", usuarioConsultaBiometriaFacial);
 
             var retorno     = JsonConvert.DeserializeObject<ApiRetorno>(httpRetorno.conteudo);
 

@@ -1,5 +1,4 @@
 using IxvoZa.Planos.Dentista.Apis;
-using IxvoZa.Planos.Dentista.Models;
 using IxvoZa.Planos.Dentista.ViewModels;
 using System;
 using Xamarin.Essentials;

@@ -1,5 +1,4 @@
 using System;
-using IxvoZa.Fusion.Pages;
 using IxvoZa.Dentista.ViewModels;
 using System.Collections.Generic;
 using IxvoZa.Core.Configuracao;
@@ -247,7 +246,7 @@ namespace IxvoZa.Planos.Dentista.Pages
 
                                             if (!transacao) throw new Exception("Falha na transissão de dados, tente novamente e alguns instantes!");
 
-                                            logado.codigoFilial = user.codigoFilial;
+                                            logado.codigoUsuario = user.codigoUsuario;
                                             logado.nome = user.nome;
                                             BaseApp.usuarioLogado = logado;
 
@@ -424,6 +423,7 @@ namespace IxvoZa.Planos.Dentista.Pages
                                     idPlano = BaseApp.usuarioLogado.idPlano,
                                     dataAtualizacao = BaseApp.usuarioLogado.dataAtualizacao,
                                     listaPlanos = BaseApp.usuarioLogado.listaPlanos,
+                                    usuario = BaseApp.usuarioLogado.usuario,
                                     codigoFilial = filialEscolhida.id,
                                     trocaFilial = filiais.Count > 1,
                                     biometriaFacialFilial = biometriaFacial,

@@ -4,9 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using IxvoZa.Core.Configuracao;
 using IxvoZa.Core.Models;
-using IxvoZa.Core.PopUp;
 using IxvoZa.Planos.Dentista.Apis;
-using IxvoZa.Planos.Dentista.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MenuItem = IxvoZa.Core.Configuracao.MenuItem;
@@ -437,6 +435,7 @@ namespace IxvoZa.Planos.Dentista.Pages
                             idPlano = BaseApp.usuarioLogado.idPlano,
                             dataAtualizacao = BaseApp.usuarioLogado.dataAtualizacao,
                             listaPlanos = BaseApp.usuarioLogado.listaPlanos,
+                            usuario = BaseApp.usuarioLogado.usuario,
                             codigoFilial = filialSelecionada.id,
                             trocaFilial = filiais.Count > 1,
                             biometriaFacialFilial = biometriaFacialFilial

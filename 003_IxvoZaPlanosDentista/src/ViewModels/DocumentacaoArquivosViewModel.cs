@@ -1,5 +1,4 @@
 using IxvoZa.Core.Models;
-using IxvoZa.Core.Resources;
 using IxvoZa.Planos.Dentista.Apis;
 using IxvoZa.Planos.Dentista.Pages;
 using Xamarin.Forms;
@@ -13,8 +12,6 @@ using Plugin.Media.Abstractions;
 using Plugin.Media;
 using System.IO;
 using Xamarin.Essentials;
-using IxvoZa.Core.Models.Contratantes;
-using IxvoZa.Core.Models.Searchs;
 
 namespace IxvoZa.Planos.Dentista.ViewModels
 {

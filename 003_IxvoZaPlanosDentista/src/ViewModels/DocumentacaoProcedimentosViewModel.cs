@@ -1,6 +1,5 @@
 using IxvoZa.Core;
 using IxvoZa.Core.Models;
-using IxvoZa.Core.Resources;
 using IxvoZa.Planos.Dentista.Apis;
 using IxvoZa.Planos.Dentista.Pages;
 using Xamarin.Forms;
@@ -14,8 +13,6 @@ using Plugin.Media.Abstractions;
 using Plugin.Media;
 using System.IO;
 using Xamarin.Essentials;
-using IxvoZa.Core.Models.Contratantes;
-using IxvoZa.Core.Models.Searchs;
 
 namespace IxvoZa.Planos.Dentista.ViewModels
 {
@@ -137,7 +134,7 @@ namespace IxvoZa.Planos.Dentista.ViewModels
                     // A single match is used directly, except for name searches, which always ask
                     // the user to pick.
                     if (dependentes.Count == 1 && !"NOME".Equals(PesquisaTipo))
-                        lista = await api.recuperar(null, dependentes.FirstOrDefault().id);
+                        lista = await api.recuperar("D", dependentes.FirstOrDefault().id);
                     else
                     {
                         string[] select;
@@ -161,7 +158,7 @@ namespace IxvoZa.Planos.Dentista.ViewModels
                             var dependente = dependentes.FirstOrDefault(obj => obj.nome.Equals(nome));
 
                             if (dependente != null)
-                                lista = await api.recuperar(null, dependente.id);
+                                lista = await api.recuperar("D", dependente.id);
                         }
                     }
                 }

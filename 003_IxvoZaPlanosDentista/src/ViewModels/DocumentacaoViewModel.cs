@@ -1,5 +1,4 @@
 using IxvoZa.Core.Models;
-using IxvoZa.Core.Resources;
 using IxvoZa.Planos.Dentista.Apis;
 using IxvoZa.Planos.Dentista.Pages;
 using Xamarin.Forms;
@@ -8,8 +7,6 @@ using System.Windows.Input;
 using Plugin.Media.Abstractions;
 using Plugin.Media;
 using Xamarin.Essentials;
-using IxvoZa.Core.Models.Contratantes;
-using IxvoZa.Core.Models.Searchs;
 
 namespace IxvoZa.Planos.Dentista.ViewModels
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using IxvoZa.Core.Models;
-using IxvoZa.Core.Resources;
 using IxvoZa.Planos.Dentista.Apis;
 using IxvoZa.Planos.Dentista.Pages;
 using Xamarin.Forms;

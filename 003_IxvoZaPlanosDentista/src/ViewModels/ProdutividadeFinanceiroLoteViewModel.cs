@@ -4,8 +4,6 @@ using System.Net.Http;
 using System.Windows.Input;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using IxvoZa.Core.Apis;
-using IxvoZa.Core.Infra;
 using IxvoZa.Planos.Dentista.Apis;
 using IxvoZa.Core.Models;
 using Xamarin.Essentials;

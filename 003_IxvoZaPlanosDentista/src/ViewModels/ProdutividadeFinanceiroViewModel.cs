@@ -1,6 +1,4 @@
 using System.Net.Http;
-using IxvoZa.Core.Apis;
-using IxvoZa.Core.Infra;
 using IxvoZa.Planos.Dentista.Apis;
 using IxvoZa.Planos.Dentista.Pages;
 using IxvoZa.Core.Models;

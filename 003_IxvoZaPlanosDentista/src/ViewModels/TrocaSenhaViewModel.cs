@@ -141,13 +141,11 @@ namespace IxvoZa.Planos.Dentista.ViewModels
                     return;
                 }
 
-                // A "+" in the encrypted text is turned into "%2B" so it survives as a literal
-                // plus rather than being read as a space when sent in a URL or form.
                 TrocaSenha e = new TrocaSenha()
                 {
                     Cpf = this.Cpf,
-                    SenhaAtual = Criptografia.EncriptarInterno(this.SenhaAtual).Replace("+", "%2B"),
-                    SenhaNova = Criptografia.EncriptarInterno(this.SenhaNovaConfirmacao).Replace("+", "%2B")
+                    SenhaAtual = Criptografia.EncriptarInterno(this.SenhaAtual),
+                    SenhaNova = Criptografia.EncriptarInterno(this.SenhaNovaConfirmacao)
                 };
 
                 APITrocaSenha api = new APITrocaSenha();

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
-using IxvoZa.Core.Apis;
-using IxvoZa.Core.Infra;
 using IxvoZa.Planos.Dentista.Apis;
 using IxvoZa.Core.Models;
 using Xamarin.Essentials;
@@ -81,6 +79,7 @@ namespace IxvoZa.Planos.Dentista.ViewModels
                     idPlano = BaseApp.usuarioLogado.idPlano,
                     dataAtualizacao = BaseApp.usuarioLogado.dataAtualizacao,
                     listaPlanos = BaseApp.usuarioLogado.listaPlanos,
+                    usuario = BaseApp.usuarioLogado.usuario,
                     codigoFilial = filial.id,
                     trocaFilial = filiais.Count > 1,
                     biometriaFacialFilial = biometriaFacialFilial

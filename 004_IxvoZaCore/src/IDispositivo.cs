@@ -1,0 +1,13 @@
+namespace IxvoZa.Core
+{
+    public interface IDispositivo
+    {
+        string id { get; }
+        void FecharApp();
+    }
+
+    public interface IAplicacao
+    {
+        string versao { get; }
+    }
+}
