@@ -14,6 +14,7 @@ using MenuItem = IxvoZa.Core.Configuracao.MenuItem;
 
 namespace IxvoZa.Planos.Dentista
 {
+    [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class BaseApp : Xamarin.Forms.Application
     {
         public static Usuario usuarioLogado
