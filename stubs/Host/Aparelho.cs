@@ -18,6 +18,10 @@ namespace IxvoZa.Host
     public class Aparelho : IDisposable
     {
         static int http;
+        // When the last reply ended, and whether the UI thread was then blocked waiting for it (postV2, start-up): its continuation posts nothing.
+        static long fimHttp;
+        static bool bloqueado;
+        static LacoUI atual;
         static readonly MeterListener ouvinte = new MeterListener
         {
             InstrumentPublished = (i, o) => { if (i.Meter.Name == "System.Net.Http" && i.Name == "http.client.active_requests") o.EnableMeasurementEvents(i); }
@@ -25,7 +29,11 @@ namespace IxvoZa.Host
 
         static Aparelho()
         {
-            ouvinte.SetMeasurementEventCallback<long>((i, v, t, s) => Interlocked.Add(ref http, (int)v));
+            ouvinte.SetMeasurementEventCallback<long>((i, v, t, s) =>
+            {
+                Interlocked.Add(ref http, (int)v);
+                if (v < 0) { bloqueado = atual?.Bloqueado == true; Volatile.Write(ref fimHttp, Stopwatch.GetTimestamp()); }
+            });
             ouvinte.Start();
         }
 
@@ -50,6 +58,9 @@ namespace IxvoZa.Host
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, "Xamarin.ShowActionSheet", (p, a) => { lock (pendentes) pendentes.Add(a); });
             MessagingCenter.Subscribe<Page, PromptArguments>(this, "Xamarin.SendPrompt", (p, a) => { lock (pendentes) pendentes.Add(a); });
             laco.aposPasso = Atualizar;
+            atual = laco;
+            // A phone has its documents folder; here it may be missing, and GetFolderPath(MyDocuments) then gives "" (files would land in the working folder).
+            Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create);
         }
 
         // Creates the app on the UI thread and starts it, as the phone's activity does; limite: seconds to wait for idle.
@@ -78,7 +89,11 @@ namespace IxvoZa.Host
             var quieto = Stopwatch.StartNew();
             while (quieto.ElapsedMilliseconds < 100)
             {
-                if (!laco.Ocioso || Volatile.Read(ref http) > 0) quieto.Restart();
+                // A reply counts until its continuation comes back to the UI loop (a post from another thread), at most 1 s:
+                // on a busy machine that can take over 100 ms.
+                long fim = Volatile.Read(ref fimHttp);
+                bool resposta = !bloqueado && fim > Volatile.Read(ref laco.ultimoPostExterno) && Stopwatch.GetElapsedTime(fim).TotalSeconds < 1;
+                if (!laco.Ocioso || Volatile.Read(ref http) > 0 || resposta) quieto.Restart();
                 if (total.Elapsed.TotalSeconds > limite) throw new TimeoutException($"O aplicativo não ficou ocioso em {limite} s.");
                 Thread.Sleep(5);
             }

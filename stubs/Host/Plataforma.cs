@@ -35,21 +35,27 @@ namespace IxvoZa.Host
 
         public bool NaThread => Thread.CurrentThread == thread;
         public bool Ocioso => pendentes == 0;
+        // When work was last posted from another thread (an await's continuation coming back).
+        public long ultimoPostExterno;
+        // A step is running and its thread waits (Sleep, a task's result): what it waits for comes back without a post.
+        public bool Bloqueado => emPasso && (thread.ThreadState & ThreadState.WaitSleepJoin) != 0;
+        volatile bool emPasso;
 
         void Rodar()
         {
             SetSynchronizationContext(this);
             foreach (var (f, e) in fila.GetConsumingEnumerable())
             {
-                try { f(e); aposPasso?.Invoke(); }
+                try { emPasso = true; f(e); aposPasso?.Invoke(); }
                 catch (Exception ex) { lock (erros) erros.Add(ex); Console.Error.WriteLine("[UI] " + ex); }
-                finally { Interlocked.Decrement(ref pendentes); }
+                finally { emPasso = false; Interlocked.Decrement(ref pendentes); }
             }
         }
 
         public override void Post(SendOrPostCallback f, object e)
         {
             Interlocked.Increment(ref pendentes);
+            if (!NaThread) Volatile.Write(ref ultimoPostExterno, System.Diagnostics.Stopwatch.GetTimestamp());
             try { fila.Add((f, e)); }
             catch (InvalidOperationException) { Interlocked.Decrement(ref pendentes); } // loop stopped
         }

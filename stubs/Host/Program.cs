@@ -12,7 +12,7 @@ namespace IxvoZa.Host
     static class Program
     {
         const string Ajuda = "Comandos: p N texto (preencher campo/data dd/MM/yyyy) | t N (tocar) | s N i (escolher item i da lista N) | "
-            + "r botão|N (responder alerta) | v (voltar) | m (menu lateral) | dormir | acordar | sair | ajuda";
+            + "r botão|N (responder alerta) | v (voltar) | m (menu lateral) | abrir Página (abre uma página da biblioteca) | dormir | acordar | sair | ajuda";
 
         static async Task Main()
         {
@@ -95,6 +95,17 @@ namespace IxvoZa.Host
                     break;
                 case "v": app.Voltar(); break;
                 case "m": app.Menu(); break;
+                // Library pages that no menu of this brand opens, pushed on the navigation shown (the menu closed).
+                case "abrir":
+                    var tipo = typeof(IxvoZa.Planos.Dentista.BaseApp).Assembly.GetType("IxvoZa.Planos.Dentista.Pages." + (a.Length > 1 ? a[1] : ""))
+                        ?? throw new ArgumentException("Página desconhecida.");
+                    app.Executar(() =>
+                    {
+                        if (app.App.MainPage is MasterDetailPage md) md.IsPresented = false;
+                        app.Pagina.Navigation.PushAsync((Page)Activator.CreateInstance(tipo));
+                    });
+                    app.Esperar();
+                    break;
                 case "dormir": app.Dormir(); break;
                 case "acordar": app.Acordar(); break;
                 case "ajuda": Console.WriteLine(Ajuda); break;

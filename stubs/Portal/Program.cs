@@ -461,7 +461,8 @@ namespace IxvoZa.Portal
         IEnumerable<JsonObject> Lotes(Sessao s, string lista, int clinica) => O(lista).Where(l => N(l, "filial") == clinica && N(l, "dentista") == s.dentista && Ids(s.u, "filiais").Contains(clinica));
         List<JsonObject> DoLote(int lote) => O("documentacao").Where(d => N(d, "lote") == lote).ToList();
         JsonObject Financeiro(int lf) => O("financeiros").FirstOrDefault(f => N(f, "loteFinanceiro") == lf);
-        object Item(JsonObject d) => new { id = N(d, "sequencial"), data = Data(d, "dia"), valorFormatado = Moeda(M(d, "valor")), servico = T(d, "nome"), associado = T(Benef(N(d, "dependenteId")), "nome") };
+        // A procedure without a date ("dia") in the data is sent with an empty date.
+        object Item(JsonObject d) => new { id = N(d, "sequencial"), data = d["dia"] == null ? "" : Data(d, "dia"), valorFormatado = Moeda(M(d, "valor")), servico = T(d, "nome"), associado = T(Benef(N(d, "dependenteId")), "nome") };
 
         IEnumerable<JsonObject> Chamados(Sessao s) => O("chamados").Where(c => T(c, "usuario") == T(s.u, "usuario"));
         static object Chamado(JsonObject c) => new

@@ -1,12 +1,9 @@
 namespace IxvoZa.Core.Models
 {
-    public class ProdutividadeEmAndamento
+    // An item in progress is a batch item that has its documentation id.
+    public class ProdutividadeEmAndamento : ProdutividadeFechadaLote
     {
         public int id { get; set; }
-        public string data { get; set; }
-        public string valorFormatado { get; set; }
-        public string servico { get; set; }
-        public string associado { get; set; }
     }
 
     public class ProdutividadeFechadaLote
