@@ -9,8 +9,9 @@ log="${TMPDIR:-/tmp}/ixvoza-portal.log"
 dotnet stubs/Portal/bin/Debug/net10.0/Portal.dll >"$log" 2>&1 &
 portal=$!
 trap 'kill $portal 2>/dev/null' EXIT
+porta="${IXVOZA_PORTAL##*:}"; porta="${porta%%/*}"
 for _ in $(seq 50); do
-  curl -s -o /dev/null -X POST "$IXVOZA_PORTAL/mobile/Dentista.svc/clinicaslista" && break
+  (exec 3<>"/dev/tcp/127.0.0.1/$porta") 2>/dev/null && break
   sleep 0.2
 done
 dotnet stubs/Host/bin/Debug/net10.0/Host.dll
