@@ -217,24 +217,32 @@ namespace IxvoZa.Planos.Dentista
             // shows the login page.
             if (usuarioLogado != null)
             {
-                if (configuracoes.usarMasterPage)
-                {
-                    // paginaMaster must derive from MasterDetailPage or this cast throws. All page
-                    // types need a public parameterless constructor for Activator.
-                    MasterDetailPage mestre = (MasterDetailPage)Activator.CreateInstance(configuracoes.paginaMaster);
-                    mestre.Detail = new NavigationPage((Page)Activator.CreateInstance(configuracoes.paginaInicial));
-                    mestre.IsPresented = false;
-
-                    MainPage = mestre;
-                }
-                else
-                {
-                    MainPage = new NavigationPage((Page)Activator.CreateInstance(configuracoes.paginaPrincipal));
-                }
+                exibirPaginaUsuarioLogado();
             }
             else
             {
                 MainPage = new NavigationPage((Page)Activator.CreateInstance(configuracoes.paginaLogin));
+            }
+        }
+
+        /// <summary>
+        /// Shows the first page of a logged-in user, at start-up and after the login.
+        /// </summary>
+        public static void exibirPaginaUsuarioLogado()
+        {
+            if (configuracoes.usarMasterPage)
+            {
+                // paginaMaster must derive from MasterDetailPage or this cast throws. All page
+                // types need a public parameterless constructor for Activator.
+                MasterDetailPage mestre = (MasterDetailPage)Activator.CreateInstance(configuracoes.paginaMaster);
+                mestre.Detail = new NavigationPage((Page)Activator.CreateInstance(configuracoes.paginaInicial));
+                mestre.IsPresented = false;
+
+                Current.MainPage = mestre;
+            }
+            else
+            {
+                Current.MainPage = new NavigationPage((Page)Activator.CreateInstance(configuracoes.paginaPrincipal));
             }
         }
 

@@ -122,7 +122,7 @@ namespace IxvoZa.Host
             var modais = App?.MainPage?.Navigation.ModalStack;
             if (modais == null) return l;
             int i = modais.Count - 1;
-            while (i >= 0 && Popup(modais[i])) i--;
+            while (i >= 0 && modais[i] is Rg.Plugins.Popup.Pages.PopupPage) i--;
             Cadeia(i >= 0 ? modais[i] : App.MainPage, l);
             for (i++; i < modais.Count; i++) Cadeia(modais[i], l);
             return l;
@@ -134,13 +134,6 @@ namespace IxvoZa.Host
             l.Add(p);
             if (p is NavigationPage n) Cadeia(n.CurrentPage, l);
             if (p is MasterDetailPage m) { Cadeia(m.Master, l); Cadeia(m.Detail, l); }
-        }
-
-        static bool Popup(Page p)
-        {
-            for (var t = p.GetType(); t != null; t = t.BaseType)
-                if (t.Name == "PopupPage") return true;
-            return false;
         }
 
         // Run after each step of the UI loop: what a renderer does as pages come and go.

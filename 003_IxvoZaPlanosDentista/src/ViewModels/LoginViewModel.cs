@@ -129,17 +129,7 @@ namespace IxvoZa.Planos.Dentista.ViewModels
                 if (configuracoes.ConfigApp.ExibeElegibilidadeAppDentista)
                     usuario.biometriaFacialFilial = await apiFilial.biometriaFacial(filial.id, usuario.tokenSessao);
                 BaseApp.usuarioLogado = usuario;
-
-                // The first page is built as BaseApp builds it for a stored session.
-                if (configuracoes.usarMasterPage)
-                {
-                    MasterDetailPage mestre = (MasterDetailPage)Activator.CreateInstance(configuracoes.paginaMaster);
-                    mestre.Detail = new NavigationPage((Page)Activator.CreateInstance(configuracoes.paginaInicial));
-                    mestre.IsPresented = false;
-                    Application.Current.MainPage = mestre;
-                }
-                else
-                    Application.Current.MainPage = new NavigationPage((Page)Activator.CreateInstance(configuracoes.paginaPrincipal));
+                BaseApp.exibirPaginaUsuarioLogado();
             }
             catch (Exception ex)
             {
