@@ -65,6 +65,31 @@ namespace IxvoZa.Tests
             app.Tocar("Autenticar");
         }
 
+        /// <summary>Starts the app and logs the clinic clinica.centro in.</summary>
+        public static async Task<Ambiente> Clinica(Action<JsonNode> dados = null)
+        {
+            var a = await Iniciar(dados);
+            a.Entrar("52998224725", "Centro@2024");
+            return a;
+        }
+
+        /// <summary>Checks the pending alert's text, then answers it.</summary>
+        public void Confirmar(string alerta, string botao = "OK")
+        {
+            Assert.Equal(alerta, app.Alerta);
+            app.Responder(botao);
+        }
+
+        /// <summary>What the app (Browser and Launcher stand-ins) and the portal write to the console while acao runs.</summary>
+        public static string Console(Action acao)
+        {
+            var antes = System.Console.Out;
+            var saida = new StringWriter();
+            System.Console.SetOut(saida);
+            try { acao(); } finally { System.Console.SetOut(antes); }
+            return saida.ToString();
+        }
+
         /// <summary>A photo file for the camera and gallery stand-ins.</summary>
         public string Foto(string nome = "foto.jpg")
         {

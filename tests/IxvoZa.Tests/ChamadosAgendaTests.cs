@@ -18,19 +18,6 @@ namespace IxvoZa.Tests
         // The texts of the page shown, one a line.
         static string Tela(Ambiente a) => a.app.Executar(() => string.Join("\n", a.app.Elementos().Select(Aparelho.Texto)));
 
-        static async Task<Ambiente> Clinica(Action<JsonNode> dados = null)
-        {
-            var a = await Ambiente.Iniciar(dados);
-            a.Entrar("52998224725", "Centro@2024");
-            return a;
-        }
-
-        static void Responder(Ambiente a, string alerta, string botao = "OK")
-        {
-            Assert.Equal(alerta, a.app.Alerta);
-            a.app.Responder(botao);
-        }
-
         // Eligibility search: type and value, then BUSCAR.
         static void Buscar(Ambiente a, string tipo, string valor)
         {
@@ -47,7 +34,7 @@ namespace IxvoZa.Tests
         [Fact]
         public async Task ChamadosListaFiltraAbreAnexaEResponde()
         {
-            using var a = await Clinica();
+            using var a = await Ambiente.Clinica();
             a.app.Tocar("CHAMADOS");
             Assert.IsType<PagChamados>(a.app.Pagina);
             Assert.Contains("#2024000102", Tela(a));
@@ -63,12 +50,12 @@ namespace IxvoZa.Tests
             a.Foto();
             a.app.Tocar("Anexos");
             a.app.Tocar("Adicionar");
-            Responder(a, "Sucesso\nArquivo anexado com sucesso.");
+            a.Confirmar("Sucesso\nArquivo anexado com sucesso.");
             a.app.Voltar();
             a.app.Tocar("Interação");
             a.app.Preencher("Escreva uma mensagem", "Segue o comprovante.");
             a.app.Tocar("Enviar");
-            Responder(a, "Sucesso\nMensagem cadastrada com sucesso.");
+            a.Confirmar("Sucesso\nMensagem cadastrada com sucesso.");
             Assert.IsType<PagChamado>(a.app.Pagina);
             Assert.Contains("Arquivo anexado: foto.jpg", Tela(a));
             Assert.Contains("Segue o comprovante.", Tela(a));
@@ -77,7 +64,7 @@ namespace IxvoZa.Tests
         [Fact]
         public async Task NovoChamadoApareceNaListaEOFiltroSeMantem()
         {
-            using var a = await Clinica();
+            using var a = await Ambiente.Clinica();
             a.app.Tocar("CHAMADOS");
             a.app.Tocar("Filtro");
             a.app.Responder("FECHADO");
@@ -100,7 +87,7 @@ namespace IxvoZa.Tests
         [Fact]
         public async Task CaixaDeEntradaAbre()
         {
-            using var a = await Clinica();
+            using var a = await Ambiente.Clinica();
             a.app.Tocar("CAIXA DE ENTRADA");
             Assert.IsType<PagCaixaEntrada>(a.app.Pagina);
             Assert.Empty(a.app.Erros);
@@ -109,25 +96,18 @@ namespace IxvoZa.Tests
         [Fact]
         public async Task UtilitariosListaEAbreOArquivo()
         {
-            using var a = await Clinica();
-            var saida = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(saida);
-            try
-            {
-                a.app.Tocar("UTILITÁRIOS");
-                a.app.Tocar("Download de arquivos");
-                Assert.Contains("Logotipo da rede", Tela(a));
-                a.app.Tocar("Tabela de procedimentos");
-            }
-            finally { Console.SetOut(console); }
-            Assert.Contains($"[Browser] {Environment.GetEnvironmentVariable("IXVOZA_PORTAL")}/arquivos/utilitarios/1", saida.ToString());
+            using var a = await Ambiente.Clinica();
+            a.app.Tocar("UTILITÁRIOS");
+            a.app.Tocar("Download de arquivos");
+            Assert.Contains("Logotipo da rede", Tela(a));
+            var saida = Ambiente.Console(() => a.app.Tocar("Tabela de procedimentos"));
+            Assert.Contains($"[Browser] {Environment.GetEnvironmentVariable("IXVOZA_PORTAL")}/arquivos/utilitarios/1", saida);
         }
 
         [Fact]
         public async Task AgendaDaClinicaNoDiaEscolhido()
         {
-            using var a = await Clinica();
+            using var a = await Ambiente.Clinica();
             a.app.Menu();
             a.app.Executar(() => { _ = a.app.Pagina.Navigation.PushAsync(new PagAgendaFiltros()); });
             a.app.Esperar();
@@ -142,7 +122,7 @@ namespace IxvoZa.Tests
         [Fact]
         public async Task ElegibilidadePorCpfOuCarteira()
         {
-            using var a = await Clinica();
+            using var a = await Ambiente.Clinica();
             a.app.Tocar("ELEGIBILIDADE");
             Buscar(a, "CPF DEPENDENTE", "789.123.456-64");
             Assert.Contains("JULIANA PEREIRA\nCÔNJUGE\nODONTO BÁSICO\nBIOMETRIA NÃO CADASTRADA", Tela(a));
@@ -152,31 +132,31 @@ namespace IxvoZa.Tests
             a.app.Responder("LUCAS SOUZA");
             Assert.Contains("Cód - 7003\nLUCAS SOUZA\nFILHO", Tela(a));
             Buscar(a, null, "");
-            Responder(a, "Atenção\nFiltro inválido.");
+            a.Confirmar("Atenção\nFiltro inválido.");
         }
 
         [Fact]
         public async Task BiometriaFacialRegistraAFoto()
         {
-            using var a = await Clinica();
+            using var a = await Ambiente.Clinica();
             a.app.Tocar("ELEGIBILIDADE");
             Buscar(a, "CPF DEPENDENTE", "789.123.456-64");
             a.Foto();
             a.app.Tocar("JULIANA PEREIRA");
             Assert.IsType<PagConsultaBiometriaFacial>(a.app.Pagina);
             a.app.Tocar("Validar");
-            Responder(a, "Sucesso!\nBiometria facial cadastrada com sucesso.");
+            a.Confirmar("Sucesso!\nBiometria facial cadastrada com sucesso.");
             Assert.IsType<PagElegibilidade>(a.app.Pagina);
             Assert.Contains("BIOMETRIA CADASTRADA", Tela(a).Split('\n'));
             a.app.Tocar("JULIANA PEREIRA");
-            Responder(a, "Atenção\nRegistro biométrico já realizado!");
+            a.Confirmar("Atenção\nRegistro biométrico já realizado!");
         }
 
         // Among several, the one chosen is searched by its id, or by its CPF when it has none (PEDRO and JULIANA here); a cancel or no match empties the list.
         [Fact]
         public async Task EscolhaEntreVariosBeneficiarios()
         {
-            using var a = await Clinica(d => { d["beneficiarios"][1]["id"] = 0; d["beneficiarios"][4]["id"] = 0; });
+            using var a = await Ambiente.Clinica(d => { d["beneficiarios"][1]["id"] = 0; d["beneficiarios"][4]["id"] = 0; });
             a.app.Tocar("ELEGIBILIDADE");
             Buscar(a, "CPF ASSOCIADO", "123.456.780-62");
             Assert.Equal(new[] { "MARIA APARECIDA SOUZA", "PEDRO HENRIQUE SOUZA", "LUCAS SOUZA", "Cancelar" }, a.app.Botoes);
@@ -200,12 +180,12 @@ namespace IxvoZa.Tests
         [Fact]
         public async Task BiometriaSoRegistraComCodigoUmOuPessoa()
         {
-            using var a = await Clinica();
+            using var a = await Ambiente.Clinica();
             a.app.Tocar("ELEGIBILIDADE");
             Buscar(a, "CPF DEPENDENTE", "789.123.456-64");
             a.app.Tocar("JULIANA PEREIRA");
             a.app.Tocar("Validar");
-            Responder(a, "Atenção\nFace não capturada!");
+            a.Confirmar("Atenção\nFace não capturada!");
 
             File.WriteAllText(Path.Combine(a.pasta, "x.jpg"), "sem rosto");
             Environment.SetEnvironmentVariable("IXVOZA_FOTO", Path.Combine(a.pasta, "x.jpg"));
@@ -227,14 +207,14 @@ namespace IxvoZa.Tests
         [Fact]
         public async Task RespostaDeChamadoRecusadaPeloServidorFalha()
         {
-            using var a = await Clinica();
+            using var a = await Ambiente.Clinica();
             a.app.Tocar("CHAMADOS");
             a.app.Tocar("#2024000102");
             a.app.Tocar("Interação");
             a.app.Preencher("Escreva uma mensagem", "Ainda aguardo.");
             await Portal("/desconectar");
             a.app.Tocar("Enviar");
-            Responder(a, "Erro\nUsuário não reconhecido.");
+            a.Confirmar("Erro\nUsuário não reconhecido.");
             Assert.IsType<PagNovaInteracao>(a.app.Pagina);
         }
     }

@@ -21,21 +21,12 @@ namespace IxvoZa.Tests
 {
     public class DocumentacaoTests
     {
-        // What the Browser and Launcher stand-ins print while it is open.
-        sealed class Saida : StringWriter
-        {
-            readonly TextWriter antes = Console.Out;
-            public Saida() => Console.SetOut(this);
-            protected override void Dispose(bool d) { Console.SetOut(antes); base.Dispose(d); }
-        }
-
         static readonly string documentos = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create);
 
         // Logs the clinic in and opens DOCUMENTAÇÃO from the side menu.
         static async Task<Ambiente> Documentacao(Action<JsonNode> dados = null)
         {
-            var a = await Ambiente.Iniciar(dados);
-            a.Entrar("52998224725", "Centro@2024");
+            var a = await Ambiente.Clinica(dados);
             a.app.Tocar("DOCUMENTAÇÃO");
             return a;
         }
@@ -106,11 +97,7 @@ namespace IxvoZa.Tests
 
             var pdf = Path.Combine(documentos, "100234.pdf");
             File.Delete(pdf);
-            using (var saida = new Saida())
-            {
-                app.Tocar("Download");
-                Assert.Contains("[Launcher] " + pdf, saida.ToString());
-            }
+            Assert.Contains("[Launcher] " + pdf, Ambiente.Console(() => app.Tocar("Download")));
             Assert.Contains("GTO 100234", File.ReadAllText(pdf, Encoding.Latin1));
             File.Delete(pdf);
 
@@ -140,11 +127,7 @@ namespace IxvoZa.Tests
             Assert.Equal(new[] { "1_raio_x.png", "4_dente.jpg" }, Rotulos(app));
 
             var url = Environment.GetEnvironmentVariable("IXVOZA_PORTAL") + "/SYS/Clinico/FotosDigitalizadas/4_dente.jpg";
-            using (var saida = new Saida())
-            {
-                app.Tocar("4_dente.jpg");
-                Assert.Contains("[Browser] " + url, saida.ToString());
-            }
+            Assert.Contains("[Browser] " + url, Ambiente.Console(() => app.Tocar("4_dente.jpg")));
             using (var http = new HttpClient())
                 Assert.Equal(File.ReadAllBytes(foto), await http.GetByteArrayAsync(url));
 
@@ -159,9 +142,8 @@ namespace IxvoZa.Tests
         [Fact]
         public async Task PaginasDeGtoDaBiblioteca()
         {
-            using var a = await Ambiente.Iniciar();
+            using var a = await Ambiente.Clinica();
             var app = a.app;
-            a.Entrar("52998224725", "Centro@2024");
             app.Menu();
             app.Executar(() => app.Pagina.Navigation.PushAsync(new PagDocumentacao()));
             app.Esperar();
@@ -189,11 +171,7 @@ namespace IxvoZa.Tests
             Assert.Equal(new[] { "3_gto_100234", "4_anexo" }, Rotulos(app));
 
             var arquivo = Path.Combine(documentos, "3_gto_100234.png");
-            using (var saida = new Saida())
-            {
-                app.Tocar("3_gto_100234");
-                Assert.Contains("[Launcher] " + arquivo, saida.ToString());
-            }
+            Assert.Contains("[Launcher] " + arquivo, Ambiente.Console(() => app.Tocar("3_gto_100234")));
             Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(arquivo).Take(4));
             File.Delete(arquivo);
 
@@ -229,8 +207,7 @@ namespace IxvoZa.Tests
         [Fact]
         public async Task RecuperarEscolheARotaPeloD()
         {
-            using var a = await Ambiente.Iniciar();
-            a.Entrar("52998224725", "Centro@2024");
+            using var a = await Ambiente.Clinica();
             var api = new APIDocumentacao();
             Assert.Equal(new[] { 3004, 3005 }, (await api.recuperar("D", 7004)).Select(d => d.sequencial));
             Assert.Equal(new[] { 3004, 3005 }, (await api.recuperar("100198")).Select(d => d.sequencial));
@@ -241,8 +218,7 @@ namespace IxvoZa.Tests
         [Fact]
         public async Task RecuperarArquivosLeArrayEmDataEObjetoEmDataArray()
         {
-            using var a = await Ambiente.Iniciar();
-            a.Entrar("52998224725", "Centro@2024");
+            using var a = await Ambiente.Clinica();
             var porta = new TcpListener(IPAddress.Loopback, 0);
             porta.Start();
             var endereco = $"http://127.0.0.1:{((IPEndPoint)porta.LocalEndpoint).Port}/";

@@ -20,8 +20,7 @@ namespace IxvoZa.Tests
         // rebuilt user's usuario) and the side menu's PRODUTIVIDADE opens the hub.
         static async Task<Ambiente> Hub(Action<JsonNode> dados = null)
         {
-            var a = await Ambiente.Iniciar(dados);
-            a.Entrar("52998224725", "Centro@2024");
+            var a = await Ambiente.Clinica(dados);
             await a.Abrir();
             AbrirMenu(a);
             a.app.Tocar("PRODUTIVIDADE");
@@ -190,22 +189,20 @@ namespace IxvoZa.Tests
         [Fact]
         public async Task MenuProdutividadeSegueAConfiguracaoENoMenuLateralOCargo32()
         {
-            using (var a = await Ambiente.Iniciar(d => d["configuracoes"]["ExibeProdutividadeAppDentista"] = false))
+            using (var a = await Ambiente.Clinica(d => d["configuracoes"]["ExibeProdutividadeAppDentista"] = false))
             {
-                a.Entrar("52998224725", "Centro@2024");
                 AbrirMenu(a);
                 Assert.DoesNotContain("PRODUTIVIDADE", Textos(a));
                 a.app.Menu();
                 Assert.DoesNotContain("ic_attach_money_black_24dp", Textos(a));
             }
             // Side-menu mode: the role of the dentist chosen decides, over the setting.
-            using (var a = await Ambiente.Iniciar(d =>
+            using (var a = await Ambiente.Clinica(d =>
             {
                 d["configuracoes"]["ExibeProdutividadeAppDentista"] = false;
                 d["configuracoes"]["ExibeIconesPagInicialAppDentista"] = false;
             }))
             {
-                a.Entrar("52998224725", "Centro@2024");
                 AbrirMenu(a);
                 Assert.Contains("PRODUTIVIDADE", Textos(a));
                 foreach (var (dentista, mostra) in new[] { ("104 - BEATRIZ SANTOS", false), ("102 - ANA PAULA MOREIRA", true) })

@@ -35,26 +35,10 @@ namespace IxvoZa.Tests
             foreach (var x in textos) Assert.True(t.Contains(x) == ve, x);
         }
 
-        // What the app and the portal (in this process) write to the console while acao runs.
-        static string Console(Action acao)
-        {
-            var antes = System.Console.Out;
-            var saida = new StringWriter();
-            System.Console.SetOut(saida);
-            try { acao(); } finally { System.Console.SetOut(antes); }
-            return saida.ToString();
-        }
-
         static void NoMenu(Aparelho app, string item)
         {
             if (!(app.Pagina is PagMenu)) app.Menu();
             app.Tocar(item);
-        }
-
-        static void Confirmar(Aparelho app, string alerta, string botao = "OK")
-        {
-            Assert.Equal(alerta, app.Alerta);
-            app.Responder(botao);
         }
 
         [Fact]
@@ -97,7 +81,7 @@ namespace IxvoZa.Tests
             });
             Ve(a.app, ligado, "CNPJ");
             a.Entrar(Cpf, "Errada@1");
-            Confirmar(a.app, Invalido);
+            a.Confirmar(Invalido);
             Ve(a.app, ligado, "2 tentativas restantes.");
             a.Entrar(ligado ? Cnpj : Cpf, Senha);
             Assert.IsType<PagMaster>(a.app.App.MainPage);
@@ -111,13 +95,13 @@ namespace IxvoZa.Tests
             a.app.Tocar("Esqueci minha senha");
             Assert.IsType<PagEsqueciMinhaSenha>(a.app.Pagina);
             a.app.Tocar("GERAR NOVA SENHA");
-            Confirmar(a.app, "Erro\nO Campo CPF deve ser preenchido.", "Ok");
+            a.Confirmar("Erro\nO Campo CPF deve ser preenchido.", "Ok");
             a.app.Preencher(a.app.Elementos().OfType<Entry>().Single(), Cpf);
-            var email = Console(() => a.app.Tocar("GERAR NOVA SENHA"));
-            Confirmar(a.app, "Nova senha enviada\nUma nova senha foi enviada para o e-mail c******@odontocentro.example.", "Ok");
+            var email = Ambiente.Console(() => a.app.Tocar("GERAR NOVA SENHA"));
+            a.Confirmar("Nova senha enviada\nUma nova senha foi enviada para o e-mail c******@odontocentro.example.", "Ok");
             a.app.Voltar();
             a.Entrar(Cpf, Senha);
-            Confirmar(a.app, Invalido);
+            a.Confirmar(Invalido);
             a.Entrar(Cpf, Regex.Match(email, "sua nova senha de acesso é (\\S+)").Groups[1].Value);
             Assert.IsType<PagMaster>(a.app.App.MainPage);
         }
@@ -135,7 +119,7 @@ namespace IxvoZa.Tests
             a.app.Preencher("Nova Senha", nova);
             a.app.Preencher("Confirmar Nova Senha", nova);
             a.app.Tocar("Alterar Senha");
-            Confirmar(a.app, "Senha alterada com sucesso", "Ok");
+            a.Confirmar("Senha alterada com sucesso", "Ok");
             Assert.IsType<PagMaster>(a.app.App.MainPage);
             Assert.Contains("\"verdadeiro\":true", Login(Cpf, nova));
             Assert.Contains("Login ou senha inválidos.", Login(Cpf, Senha));
@@ -149,10 +133,10 @@ namespace IxvoZa.Tests
             var token = BaseApp.usuarioLogado.tokenSessao;
             a.app.Menu();
             a.app.Tocar("ic_settings_black_24dp");
-            Confirmar(a.app, "Deseja realmente sair do aplicativo?", "Não");
+            a.Confirmar("Deseja realmente sair do aplicativo?", "Não");
             Assert.IsType<PagInicial>(a.app.Pagina);
             NoMenu(a.app, "SAIR");
-            Confirmar(a.app, "Deseja realmente sair do aplicativo?", "Sim");
+            a.Confirmar("Deseja realmente sair do aplicativo?", "Sim");
             Assert.IsType<PagLogin>(a.app.Pagina);
             Assert.Contains("Usuário não reconhecido.", Portal("/filial?token=" + token));
             await a.Abrir();
@@ -172,7 +156,7 @@ namespace IxvoZa.Tests
             a.app.Dormir();
             BaseApp.DataHoraInatividade = BaseApp.DataHoraInatividade.AddMinutes(-31);
             a.app.Acordar();
-            Confirmar(a.app, Inativo);
+            a.Confirmar(Inativo);
             Assert.IsType<PagLogin>(a.app.Pagina);
         }
 
@@ -188,7 +172,7 @@ namespace IxvoZa.Tests
             a.app.Tocar("ic_done_all_black_24dp");
             Assert.IsType<PagChamados>(a.app.Pagina);
             a.app.Voltar();
-            Assert.Contains("[Browser] https://www.example.com/campanha", Console(() => a.app.Tocar(a.app.Elementos().OfType<Image>().Single())));
+            Assert.Contains("[Browser] https://www.example.com/campanha", Ambiente.Console(() => a.app.Tocar(a.app.Elementos().OfType<Image>().Single())));
         }
 
         [Fact]
@@ -200,14 +184,14 @@ namespace IxvoZa.Tests
             NoMenu(a.app, "TROCAR DENTISTA");
             Assert.Equal("Por favor, informe o dentista", a.app.Alerta);
             a.app.Responder("102 - ANA PAULA MOREIRA");
-            Confirmar(a.app, "Sucesso\nDentista alterado com sucesso");
+            a.Confirmar("Sucesso\nDentista alterado com sucesso");
             Ve(a.app, true, "ANA PAULA MOREIRA");
             Assert.Contains("ANA PAULA MOREIRA", Portal("/buscaDentista?token=" + token));
             // The same from the home page's icon.
             a.app.Menu();
             a.app.Tocar("baseline_refresh_black");
             a.app.Responder("104 - BEATRIZ SANTOS");
-            Confirmar(a.app, "Sucesso\nDentista alterado com sucesso");
+            a.Confirmar("Sucesso\nDentista alterado com sucesso");
             Assert.Equal(104, BaseApp.usuarioLogado.codigoUsuario);
             Ve(a.app, true, "BEATRIZ SANTOS");
             Assert.Contains("BEATRIZ SANTOS", Portal("/buscaDentista?token=" + token));
@@ -222,7 +206,7 @@ namespace IxvoZa.Tests
             a.app.Tocar("TROCAR CLÍNICA");
             Assert.Equal("Por favor, Informe a clínica", a.app.Alerta);
             a.app.Responder("2 - CLÍNICA SORRIR NORTE");
-            Confirmar(a.app, "Sucesso\nClínica alterada com sucesso");
+            a.Confirmar("Sucesso\nClínica alterada com sucesso");
             Ve(a.app, true, "CLÍNICA SORRIR NORTE");
             Ve(a.app, false, "ELEGIBILIDADE");
             Assert.Equal("joao.silva", BaseApp.usuarioLogado.usuario);
@@ -230,7 +214,7 @@ namespace IxvoZa.Tests
             a.app.Menu();
             a.app.Tocar("baseline_refresh_black");
             a.app.Responder("1 - CLÍNICA ODONTO CENTRO");
-            Confirmar(a.app, "Sucesso\nClínica alterada com sucesso");
+            a.Confirmar("Sucesso\nClínica alterada com sucesso");
             Ve(a.app, true, "CLÍNICA ODONTO CENTRO", "ELEGIBILIDADE");
             Assert.Equal(1, BaseApp.filialAtual.id);
             Assert.Equal("joao.silva", BaseApp.usuarioLogado.usuario);
@@ -245,11 +229,11 @@ namespace IxvoZa.Tests
             for (int i = 0; i < 2; i++)
             {
                 a.Entrar(Cpf, "Errada@1");
-                Confirmar(a.app, Invalido);
+                a.Confirmar(Invalido);
             }
             Ve(a.app, true, "1 tentativas restantes.");
             a.Entrar(Cpf, "Errada@1");
-            Confirmar(a.app, Invalido + "\nLogin bloqueado por 7 minutos.");
+            a.Confirmar(Invalido + "\nLogin bloqueado por 7 minutos.");
             Assert.InRange((BaseApp.tentativaLogin.Single().dataBloqueio.Value - DateTime.Now).TotalMinutes, 6.9, 7);
             a.Entrar(Cpf, Senha);
             Assert.StartsWith("Erro\nLogin bloqueado por excesso de tentativas. Tente novamente após ", a.app.Alerta);
@@ -260,7 +244,7 @@ namespace IxvoZa.Tests
             t[0].dataBloqueio = DateTime.Now.AddSeconds(-1);
             BaseApp.tentativaLogin = t;
             a.Entrar(Cpf, "Errada@1");
-            Confirmar(a.app, Invalido);
+            a.Confirmar(Invalido);
             Ve(a.app, true, "2 tentativas restantes.");
             a.Entrar(Cpf, Senha);
             Assert.IsType<PagMaster>(a.app.App.MainPage);
@@ -284,7 +268,7 @@ namespace IxvoZa.Tests
                 a.app.Preencher("Nova Senha", fraca);
                 a.app.Preencher("Confirmar Nova Senha", fraca);
                 a.app.Tocar("Alterar Senha");
-                Confirmar(a.app, forte ? "A nova senha não atende aos requisitos mínimos de segurança mencionados\nFavor alterar e tentar novamente" : "Senha alterada com sucesso", "Ok");
+                a.Confirmar(forte ? "A nova senha não atende aos requisitos mínimos de segurança mencionados\nFavor alterar e tentar novamente" : "Senha alterada com sucesso", "Ok");
                 if (!forte) return;
             }
         }
@@ -333,7 +317,7 @@ namespace IxvoZa.Tests
             a.Entrar(Cpf, Senha);
             await a.portal.StopAsync();
             await a.Abrir();
-            Confirmar(a.app, "Erro\nOcorreu um erro ao tentar iniciar o aplicativo. Verifique sua internet e tente mais tarde.");
+            a.Confirmar("Erro\nOcorreu um erro ao tentar iniciar o aplicativo. Verifique sua internet e tente mais tarde.");
             Assert.NotNull(BaseApp.usuarioLogado);
             Assert.True(a.app.Fechado);
         }
