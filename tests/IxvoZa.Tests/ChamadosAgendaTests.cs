@@ -53,12 +53,12 @@ namespace IxvoZa.Tests
             a.Confirmar("Sucesso\nArquivo anexado com sucesso.");
             a.app.Voltar();
             a.app.Tocar("Interação");
-            a.app.Preencher("Escreva uma mensagem", "Segue o comprovante.");
+            a.app.Preencher("Escreva uma mensagem", "Segue nota 55 & recibo #2 (R$ 1+1)");
             a.app.Tocar("Enviar");
             a.Confirmar("Sucesso\nMensagem cadastrada com sucesso.");
             Assert.IsType<PagChamado>(a.app.Pagina);
             Assert.Contains("Arquivo anexado: foto.jpg", Tela(a));
-            Assert.Contains("Segue o comprovante.", Tela(a));
+            Assert.Contains("Segue nota 55 & recibo #2 (R$ 1+1)", Tela(a));
         }
 
         [Fact]
@@ -71,7 +71,7 @@ namespace IxvoZa.Tests
             a.app.Tocar("Novo");
             a.app.Escolher("Selecione o assunto", "SISTEMA");
             a.app.Escolher("Selecione o assunto detalhado", "ACESSO AO APLICATIVO");
-            a.app.Preencher("Escreva uma mensagem", "Não consigo entrar.");
+            a.app.Preencher("Escreva uma mensagem", "Não consigo entrar & o app fecha (erro #3+1).");
             a.app.Tocar("Enviar");
             Assert.StartsWith("Sucesso\nChamado ", a.app.Alerta);
             a.app.Responder("OK");
@@ -81,7 +81,7 @@ namespace IxvoZa.Tests
             a.app.Responder("Todos");
             Assert.Contains("SISTEMA - ACESSO AO APLICATIVO", Tela(a));
             a.app.Tocar("SISTEMA - ACESSO AO APLICATIVO");
-            Assert.Contains("Não consigo entrar.", Tela(a));
+            Assert.Contains("Não consigo entrar & o app fecha (erro #3+1).", Tela(a));
         }
 
         [Fact]

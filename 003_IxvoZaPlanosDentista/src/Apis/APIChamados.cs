@@ -87,9 +87,7 @@ namespace IxvoZa.Planos.Dentista.Apis
         /// </summary>
         public async Task<ApiRetorno> incluir(int assuntoId, int assuntoDetalhadoId, string mensagem)
         {
-            // The message goes into the query string unescaped, so characters such as & or # in it
-            // change how the server reads the parameters.
-            var httpRetorno = await this.httpRequisicao.post(string.Format("/chamadosinclusao?token={0}&assuntoid={1}&assuntodetalhadoid={2}&mensagem={3}", BaseApp.usuarioLogado.tokenSessao, assuntoId, assuntoDetalhadoId, mensagem));
+            var httpRetorno = await this.httpRequisicao.post(string.Format("/chamadosinclusao?token={0}&assuntoid={1}&assuntodetalhadoid={2}&mensagem={3}", BaseApp.usuarioLogado.tokenSessao, assuntoId, assuntoDetalhadoId, Uri.EscapeDataString(mensagem ?? string.Empty)));
             var retorno     = JsonConvert.DeserializeObject<ApiRetorno>(httpRetorno.conteudo);
 
             if (retorno.verdadeiro && retorno.retornoTipo == ApiTiposRetorno.Data)
@@ -103,7 +101,7 @@ namespace IxvoZa.Planos.Dentista.Apis
         /// </summary>
         public async Task<ApiRetorno> incluirMensagem(int chamadoId, string protocolo, string mensagem)
         {
-            var httpRetorno = await this.httpRequisicao.post(string.Format("/chamadosmensagem?token={0}&crmId={1}&protocolo={2}&descricao={3}", BaseApp.usuarioLogado.tokenSessao, chamadoId, protocolo, mensagem));
+            var httpRetorno = await this.httpRequisicao.post(string.Format("/chamadosmensagem?token={0}&crmId={1}&protocolo={2}&descricao={3}", BaseApp.usuarioLogado.tokenSessao, chamadoId, protocolo, Uri.EscapeDataString(mensagem ?? string.Empty)));
             var retorno     = JsonConvert.DeserializeObject<ApiRetorno>(httpRetorno.conteudo);
 
             // Success also requires the server's text to equal this confirmation sentence,
