@@ -19,6 +19,9 @@ namespace Rg.Plugins.Popup.Services
 
         public Task PushAsync(PopupPage page, bool animate = true) =>
             Application.Current.MainPage.Navigation.PushModalAsync(page, animate);
+
+        public Task PopAsync(bool animate = true) =>
+            Application.Current.MainPage.Navigation.PopModalAsync(animate);
     }
 }
 

@@ -99,7 +99,7 @@ namespace IxvoZa.Tests
             a.app.Preencher(a.app.Elementos().OfType<Entry>().Single(), Cpf);
             var email = Ambiente.Console(() => a.app.Tocar("GERAR NOVA SENHA"));
             a.Confirmar("Nova senha enviada\nUma nova senha foi enviada para o e-mail c******@odontocentro.example.", "Ok");
-            a.app.Voltar();
+            Assert.IsType<PagLogin>(a.app.Pagina);
             a.Entrar(Cpf, Senha);
             a.Confirmar(Invalido);
             a.Entrar(Cpf, Regex.Match(email, "sua nova senha de acesso é (\\S+)").Groups[1].Value);

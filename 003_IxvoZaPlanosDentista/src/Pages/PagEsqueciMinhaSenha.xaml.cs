@@ -43,7 +43,7 @@ namespace IxvoZa.Planos.Dentista.Pages
                 var result = await api.EsqueciSenha(Regex.Replace(cpf.Text, "[^0-9,]", ""));
                 await DisplayAlert(result.Titulo, result.Message, "Ok");
                 // Only reached on success; after an error the popup stays open for another try.
-                await Navigation.PopAsync();
+                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
             }
             catch (Exception erro)
             {
