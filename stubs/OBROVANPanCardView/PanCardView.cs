@@ -1,6 +1,7 @@
 // Stand-in for the OBROVANPanCardView package (namespaces PanCardView, PanCardView.Controls): the banner carousel of the home page and its
 // indicator and arrow controls. Nothing is drawn or animated here; the carousel shows the selected
-// item (the first one once items arrive) built from ItemTemplate, so a headless host can see and tap it.
+// item (the first one once items arrive) built from ItemTemplate, with its controls over it, so a headless
+// host can see and tap them; tapping an arrow selects the previous or next item.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,7 +43,18 @@ namespace PanCardView
             var view = SelectedItem != null ? ItemTemplate?.CreateContent() as View : null;
             if (view != null)
                 view.BindingContext = SelectedItem;
-            Content = view;
+            var grade = new Grid();
+            foreach (var filho in new[] { view }.Concat(Children).Where(v => v != null))
+                grade.Children.Add(filho);
+            Content = grade;
+        }
+
+        internal void Mover(int passo)
+        {
+            var itens = ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+            int i = itens.IndexOf(SelectedItem) + passo;
+            if (i >= 0 && i < itens.Count)
+                SelectedItem = itens[i];
         }
     }
 }
@@ -58,13 +70,18 @@ namespace PanCardView.Controls
         public static readonly BindableProperty ToFadeDurationProperty = BindableProperty.Create(nameof(ToFadeDuration), typeof(int), typeof(ArrowControl), 0);
 
         public int ToFadeDuration { get => (int)GetValue(ToFadeDurationProperty); set => SetValue(ToFadeDurationProperty, value); }
+
+        protected ArrowControl(int passo) =>
+            GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => (Parent?.Parent as CarouselView)?.Mover(passo)) });
     }
 
     public class LeftArrowControl : ArrowControl
     {
+        public LeftArrowControl() : base(-1) { }
     }
 
     public class RightArrowControl : ArrowControl
     {
+        public RightArrowControl() : base(1) { }
     }
 }

@@ -173,6 +173,9 @@ namespace IxvoZa.Tests
             Assert.IsType<PagChamados>(a.app.Pagina);
             a.app.Voltar();
             Assert.Contains("[Browser] https://www.example.com/campanha", Ambiente.Console(() => a.app.Tocar(a.app.Elementos().OfType<Image>().Single())));
+            // The right arrow shows the second banner, which has no url.
+            a.app.Tocar(a.app.Elementos().OfType<PanCardView.Controls.RightArrowControl>().Single());
+            Assert.DoesNotContain("[Browser]", Ambiente.Console(() => a.app.Tocar(a.app.Elementos().OfType<Image>().Single())));
         }
 
         [Fact]
