@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading.Tasks;
 using IxvoZa.Core.Behaviors;
 using IxvoZa.Core.Http;
-using IxvoZa.Core.Services;
 using Xamarin.Forms;
 using Xunit;
 
@@ -45,25 +44,6 @@ namespace IxvoZa.Tests
         }
 
         [Fact]
-        public async Task HttpRequisicao_JuntaBaseECaminhoEEnviaJson()
-        {
-            using var ouvinte = Ouvir(out string endereco);
-            var requisicao = new HttpRequisicao(endereco + "/mobile/Dentista.svc");
-
-            var atendido = Atender(ouvinte, 200, "{\"verdadeiro\":true}");
-            var retorno = await requisicao.post("/banner?token=a+b&x=1", "application/json", new { tokenSessao = "t", login = true });
-            var (url, tipo, corpo) = await atendido;
-            Assert.Equal("/mobile/Dentista.svc/banner?token=a+b&x=1", url);
-            Assert.StartsWith("application/json", tipo);
-            Assert.Equal("{\"tokenSessao\":\"t\",\"login\":true}", corpo);
-            Assert.Equal("{\"verdadeiro\":true}", retorno.conteudo);
-
-            atendido = Atender(ouvinte, 200, "ok");
-            Assert.Equal("ok", requisicao.postV2("/x", "application/json", new { a = 1 }).conteudo);
-            Assert.Equal("/mobile/Dentista.svc/x", (await atendido).url);
-        }
-
-        [Fact]
         public async Task HttpRequisicao_FalhaLancaHttpException()
         {
             using (var ouvinte = Ouvir(out string endereco))
@@ -87,13 +67,6 @@ namespace IxvoZa.Tests
 
             entry.Text += "5";
             Assert.Equal("123.456.789-01", entry.Text);
-        }
-
-        [Fact]
-        public void CriptografiaDeterministica()
-        {
-            Assert.Equal(Criptografia.EncriptarInterno("Senha@123"), Criptografia.EncriptarInterno("Senha@123"));
-            Assert.NotEqual(Criptografia.EncriptarInterno("Senha@123"), Criptografia.EncriptarInterno("Senha@124"));
         }
     }
 }

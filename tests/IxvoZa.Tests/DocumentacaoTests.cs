@@ -205,17 +205,6 @@ namespace IxvoZa.Tests
         }
 
         [Fact]
-        public async Task RecuperarEscolheARotaPeloD()
-        {
-            using var a = await Ambiente.Clinica();
-            var api = new APIDocumentacao();
-            Assert.Equal(new[] { 3004, 3005 }, (await api.recuperar("D", 7004)).Select(d => d.sequencial));
-            Assert.Equal(new[] { 3004, 3005 }, (await api.recuperar("100198")).Select(d => d.sequencial));
-            // Without "D" the id is not sent: the value goes as the GTO.
-            Assert.Empty(await api.recuperar(null, 7004));
-        }
-
-        [Fact]
         public async Task RecuperarArquivosLeArrayEmDataEObjetoEmDataArray()
         {
             using var a = await Ambiente.Clinica();

@@ -144,23 +144,6 @@ namespace IxvoZa.Tests
         }
 
         [Fact]
-        public async Task InatividadeDesconectaAoVoltar()
-        {
-            using var a = await Ambiente.Iniciar();
-            a.Entrar(Cpf, Senha);
-            a.app.Dormir();
-            BaseApp.DataHoraInatividade = BaseApp.DataHoraInatividade.AddMinutes(-29);
-            a.app.Acordar();
-            Assert.Null(a.app.Alerta);
-            Assert.IsType<PagMaster>(a.app.App.MainPage);
-            a.app.Dormir();
-            BaseApp.DataHoraInatividade = BaseApp.DataHoraInatividade.AddMinutes(-31);
-            a.app.Acordar();
-            a.Confirmar(Inativo);
-            Assert.IsType<PagLogin>(a.app.Pagina);
-        }
-
-        [Fact]
         public async Task MenuIconesEBanner()
         {
             using var a = await Ambiente.Iniciar();

@@ -1,41 +1,39 @@
 using System;
-using Newtonsoft.Json;
 
 namespace IxvoZa.Core.Models
 {
-    // The non-nullable flags skip a JSON null, so one null does not fail the whole settings reply.
     public class ConfiguracoesApp
     {
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool ExibeCarteira { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool ExibeChat { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool ExibeConvenios { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool ExibeFaturas { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool ExibeIr { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool ExibeCartao { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool ExibeNotificacao { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool exibirAjudaSenha { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool AlteraContatosCadastroUsuario { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool AlteraDataNascimentoCadastroUsuario { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool AlteraEnderecoCadastroUsuario { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool AlteraNomeCadastroUsuario { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool AlteraNomeMaeCadastroUsuario { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool ExibeProcedimentosPendentes { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool ExibeProcedimentosRealizados { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool ExibeValorProcedimentos { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool ExibirParcelasAbertas { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool ExibirParcelasPagas { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool ExibeFichaClinica { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool ExibeContatos { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool ExibeRedeAtendimento { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool ExibeSolicitacoes { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool ExibeUsuario { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool ExibeElegibilidadeAppDentista { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool ExibeProdutividadeAppDentista { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool ExibeBannerAppDentista { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool ExibeIconesPagInicialAppDentista { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool LoginCNPJ { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool UploadNotaFiscalProdutividade { get; set; }
-        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public bool ExibeProdutividadeFinanceiroAppDentista { get; set; }
+        public bool ExibeCarteira { get; set; }
+        public bool ExibeChat { get; set; }
+        public bool ExibeConvenios { get; set; }
+        public bool ExibeFaturas { get; set; }
+        public bool ExibeIr { get; set; }
+        public bool ExibeCartao { get; set; }
+        public bool ExibeNotificacao { get; set; }
+        public bool exibirAjudaSenha { get; set; }
+        public bool AlteraContatosCadastroUsuario { get; set; }
+        public bool AlteraDataNascimentoCadastroUsuario { get; set; }
+        public bool AlteraEnderecoCadastroUsuario { get; set; }
+        public bool AlteraNomeCadastroUsuario { get; set; }
+        public bool AlteraNomeMaeCadastroUsuario { get; set; }
+        public bool ExibeProcedimentosPendentes { get; set; }
+        public bool ExibeProcedimentosRealizados { get; set; }
+        public bool ExibeValorProcedimentos { get; set; }
+        public bool ExibirParcelasAbertas { get; set; }
+        public bool ExibirParcelasPagas { get; set; }
+        public bool ExibeFichaClinica { get; set; }
+        public bool ExibeContatos { get; set; }
+        public bool ExibeRedeAtendimento { get; set; }
+        public bool ExibeSolicitacoes { get; set; }
+        public bool ExibeUsuario { get; set; }
+        public bool ExibeElegibilidadeAppDentista { get; set; }
+        public bool ExibeProdutividadeAppDentista { get; set; }
+        public bool ExibeBannerAppDentista { get; set; }
+        public bool ExibeIconesPagInicialAppDentista { get; set; }
+        public bool LoginCNPJ { get; set; }
+        public bool UploadNotaFiscalProdutividade { get; set; }
+        public bool ExibeProdutividadeFinanceiroAppDentista { get; set; }
         public bool? SolicitaSenhaForte { get; set; }
         public bool? BloqueioLoginPorExcessoDeTentativas { get; set; }
         public bool? DesconectaUsuarioPorInatividdeAppDentista { get; set; }
