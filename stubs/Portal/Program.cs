@@ -28,20 +28,20 @@ namespace IxvoZa.Portal
         // Listens on 127.0.0.1 at the port of url; the data file is read once, here.
         public static WebApplication Criar(string url, string arquivoDados) => new Servidor(arquivoDados).Montar(url);
 
-        class Sessao { public string token; public JsonObject u; public int filial, dentista; }
+        class Sessao { public string token; public JsonObject usuario; public int filial, dentista; }
 
         class Pedido
         {
-            public HttpContext c; public JsonObject corpo; public Sessao s;
-            public string Q(string k) => c.Request.Query.TryGetValue(k, out var v) ? v.ToString() : null;
-            public string Rv(string k) => c.Request.RouteValues[k]?.ToString();
-            public int I(string k) => int.TryParse(Q(k) ?? Rv(k), out var i) ? i : 0;
-            public string B(string k) => Txt(corpo?[k]);
-            public int BI(string k) => int.TryParse(B(k), out var i) ? i : 0;
+            public HttpContext contexto; public JsonObject corpo; public Sessao sessao;
+            public string Consulta(string chave) => contexto.Request.Query.TryGetValue(chave, out var valor) ? valor.ToString() : null;
+            public string ValorRota(string chave) => contexto.Request.RouteValues[chave]?.ToString();
+            public int Inteiro(string chave) => int.TryParse(Consulta(chave) ?? ValorRota(chave), out var i) ? i : 0;
+            public string Campo(string chave) => Texto(corpo?[chave]);
+            public int CampoInteiro(string chave) => int.TryParse(Campo(chave), out var i) ? i : 0;
         }
 
-        static readonly JsonSerializerOptions json = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
-        static readonly JsonNodeOptions nos = new() { PropertyNameCaseInsensitive = true };
+        static readonly JsonSerializerOptions opcoesJson = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+        static readonly JsonNodeOptions opcoesNos = new() { PropertyNameCaseInsensitive = true };
         readonly JsonObject dados;
         readonly Dictionary<string, Sessao> sessoes = new();
         readonly object trava = new();
@@ -50,9 +50,9 @@ namespace IxvoZa.Portal
 
         Servidor(string arquivo)
         {
-            dados = JsonNode.Parse(File.ReadAllText(arquivo), nos).AsObject();
+            dados = JsonNode.Parse(File.ReadAllText(arquivo), opcoesNos).AsObject();
             // Passwords are kept as the app's EncriptarInterno of the text, the form /alterarSenha sends.
-            foreach (var u in O("usuarios")) u["senha"] = Criptografia.EncriptarInterno(T(u, "senha"));
+            foreach (var u in Objetos("usuarios")) u["senha"] = Criptografia.EncriptarInterno(Texto(u, "senha"));
         }
 
         WebApplication Montar(string url)
@@ -66,278 +66,278 @@ namespace IxvoZa.Portal
 
             Rota(api, "/loginMobile", Login, false);
             Rota(api, "/loginMobileFilial", Login, false);
-            Rota(api, "/desconectar", p => { sessoes.Remove(p.s.token); return R(null, "Usuário desconectado com sucesso."); });
+            Rota(api, "/desconectar", p => { sessoes.Remove(p.sessao.token); return Resposta(null, "Usuário desconectado com sucesso."); });
             Rota(api, "/atualizaLoginClinica", p =>
             {
-                var d = Dentista(p.I("idDentista"));
-                if (!V(p.s.u, "isClinica") || d == null || !Ids(d, "filiais").Contains(p.s.filial)) return E("Dentista não encontrado nesta clínica.");
-                p.s.dentista = p.I("idDentista");
-                return R(Usuario(p.s), "Dentista alterado com sucesso.");
+                var d = Dentista(p.Inteiro("idDentista"));
+                if (!Verdadeiro(p.sessao.usuario, "isClinica") || d == null || !Ids(d, "filiais").Contains(p.sessao.filial)) return Erro("Dentista não encontrado nesta clínica.");
+                p.sessao.dentista = p.Inteiro("idDentista");
+                return Resposta(Usuario(p.sessao), "Dentista alterado com sucesso.");
             });
             Rota(api, "/atualizaLoginDentista", p => TrocaDentista(p, true));
             Rota(api, "/verificaTrocaFilialDentista", p => TrocaDentista(p, false));
             Rota(api, "/filial", p =>
             {
-                var fs = Filiais(p.s.u);
-                return fs.Count == 0 ? E("Nenhuma Clínica encontrada.") : R(fs.Select(f => new { id = N(f, "id"), nome = T(f, "nome") }));
+                var fs = Filiais(p.sessao.usuario);
+                return fs.Count == 0 ? Erro("Nenhuma Clínica encontrada.") : Resposta(fs.Select(f => new { id = Numero(f, "id"), nome = Texto(f, "nome") }));
             });
-            Rota(api, "/Biometria/Verifica/NecessarioCapturaPorFilial", p => Filial(p.I("codigoFilial")) is { } f ? R(V(f, "biometriaFacial")) : E("Clínica não encontrada."));
-            Rota(api, "/buscaDentista", p => Dentista(p.s.dentista) is { } d
-                ? R(new { cdFuncionario = N(d, "cdFuncionario"), nmEmpregado = T(d, "nmEmpregado"), cdFuncionarioCargo = N(d, "cdCargo") })
-                : E("Dentista não encontrado."));
+            Rota(api, "/Biometria/Verifica/NecessarioCapturaPorFilial", p => Filial(p.Inteiro("codigoFilial")) is { } f ? Resposta(Verdadeiro(f, "biometriaFacial")) : Erro("Clínica não encontrada."));
+            Rota(api, "/buscaDentista", p => Dentista(p.sessao.dentista) is { } d
+                ? Resposta(new { cdFuncionario = Numero(d, "cdFuncionario"), nmEmpregado = Texto(d, "nmEmpregado"), cdFuncionarioCargo = Numero(d, "cdCargo") })
+                : Erro("Dentista não encontrado."));
             Rota(api, "/buscaCadastrosDentista", p =>
             {
-                int f = p.I("idFilial");
-                if (!Ids(p.s.u, "filiais").Contains(f)) return E("Nenhuma Clínica encontrada.");
-                return R(O("dentistas").Where(d => Ids(d, "filiais").Contains(f) && Proprio(p.s, d))
-                    .Select(d => new { cdFuncionario = N(d, "cdFuncionario"), nmEmpregado = T(d, "nmEmpregado"), cdCargo = N(d, "cdCargo") }));
+                int f = p.Inteiro("idFilial");
+                if (!Ids(p.sessao.usuario, "filiais").Contains(f)) return Erro("Nenhuma Clínica encontrada.");
+                return Resposta(Objetos("dentistas").Where(d => Ids(d, "filiais").Contains(f) && Proprio(p.sessao, d))
+                    .Select(d => new { cdFuncionario = Numero(d, "cdFuncionario"), nmEmpregado = Texto(d, "nmEmpregado"), cdCargo = Numero(d, "cdCargo") }));
             });
-            Rota(api, "/clinicaslista", p => R(O("filiais").Select(f => new { id = N(f, "id"), nome = T(f, "nome") })), false);
-            Rota(api, "/buscaDataHoraServidor", p => R(new { DataHoraAtual = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture) }), false);
+            Rota(api, "/clinicaslista", p => Resposta(Objetos("filiais").Select(f => new { id = Numero(f, "id"), nome = Texto(f, "nome") })), false);
+            Rota(api, "/buscaDataHoraServidor", p => Resposta(new { DataHoraAtual = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture) }), false);
             Rota(api, "/esqueciMinhaSenha", EsqueciSenha, false);
             Rota(api, "/alterarSenha", AlterarSenha, false);
 
-            Rota(api, "/chamadoslistagemdentista", p => R(Chamados(p.s).OrderByDescending(c => N(c, "id")).Select(Chamado)));
-            Rota(api, "/chamadosassuntos", p => R(L("assuntos").DeepClone()));
-            Rota(api, "/CRMListagemLogMensagem", p => Chamados(p.s).FirstOrDefault(c => N(c, "id") == p.I("idChamado")) is { } c ? R(c["mensagens"].DeepClone()) : E("Chamado não encontrado."));
+            Rota(api, "/chamadoslistagemdentista", p => Resposta(Chamados(p.sessao).OrderByDescending(c => Numero(c, "id")).Select(Chamado)));
+            Rota(api, "/chamadosassuntos", p => Resposta(Lista("assuntos").DeepClone()));
+            Rota(api, "/CRMListagemLogMensagem", p => Chamados(p.sessao).FirstOrDefault(c => Numero(c, "id") == p.Inteiro("idChamado")) is { } c ? Resposta(c["mensagens"].DeepClone()) : Erro("Chamado não encontrado."));
             Rota(api, "/chamadosinclusao", NovoChamado);
             Rota(api, "/chamadosmensagem", p =>
             {
-                var c = Chamados(p.s).FirstOrDefault(x => N(x, "id") == p.I("crmId"));
-                if (c == null || !string.IsNullOrEmpty(p.Q("protocolo")) && p.Q("protocolo") != T(c, "protocolo")) return E("Chamado não encontrado.");
-                if (string.IsNullOrWhiteSpace(p.Q("descricao"))) return E("Informe a mensagem.");
-                c["mensagens"].AsArray().Add(Mensagem(p.s, p.Q("descricao")));
-                return R(null, "Mensagem cadastrada com sucesso.");
+                var c = Chamados(p.sessao).FirstOrDefault(x => Numero(x, "id") == p.Inteiro("crmId"));
+                if (c == null || !string.IsNullOrEmpty(p.Consulta("protocolo")) && p.Consulta("protocolo") != Texto(c, "protocolo")) return Erro("Chamado não encontrado.");
+                if (string.IsNullOrWhiteSpace(p.Consulta("descricao"))) return Erro("Informe a mensagem.");
+                c["mensagens"].AsArray().Add(Mensagem(p.sessao, p.Consulta("descricao")));
+                return Resposta(null, "Mensagem cadastrada com sucesso.");
             });
             Rota(api, "/chamadosUploadArquivo", p =>
             {
-                var c = Chamados(p.s).FirstOrDefault(x => N(x, "id") == p.BI("chamadoId"));
-                if (c == null) return E("Chamado não encontrado.");
-                if (Bytes(p.B("arquivoConteudo")) == null) return E("Arquivo inválido.");
-                var nome = Path.GetFileName(p.B("arquivoNome") ?? "");
+                var c = Chamados(p.sessao).FirstOrDefault(x => Numero(x, "id") == p.CampoInteiro("chamadoId"));
+                if (c == null) return Erro("Chamado não encontrado.");
+                if (Bytes(p.Campo("arquivoConteudo")) == null) return Erro("Arquivo inválido.");
+                var nome = Path.GetFileName(p.Campo("arquivoNome") ?? "");
                 c["arquivos"] ??= new JsonArray();
-                c["arquivos"].AsArray().Add(new JsonObject { ["nome"] = nome, ["conteudo"] = p.B("arquivoConteudo") });
-                c["mensagens"].AsArray().Add(Mensagem(p.s, "Arquivo anexado: " + nome));
-                return R(null, "Arquivo anexado com sucesso.");
+                c["arquivos"].AsArray().Add(new JsonObject { ["nome"] = nome, ["conteudo"] = p.Campo("arquivoConteudo") });
+                c["mensagens"].AsArray().Add(Mensagem(p.sessao, "Arquivo anexado: " + nome));
+                return Resposta(null, "Arquivo anexado com sucesso.");
             });
-            Rota(api, "/buscaArquivosUtilitarios", p => R(O("utilitarios").Select(a => new
+            Rota(api, "/buscaArquivosUtilitarios", p => Resposta(Objetos("utilitarios").Select(a => new
             {
-                nome = T(a, "nome"), extensao = T(a, "extensao"),
-                caminhoCompletoArquivo = $"{p.c.Request.Scheme}://{p.c.Request.Host}/arquivos/utilitarios/{N(a, "id")}"
+                nome = Texto(a, "nome"), extensao = Texto(a, "extensao"),
+                caminhoCompletoArquivo = $"{p.contexto.Request.Scheme}://{p.contexto.Request.Host}/arquivos/utilitarios/{Numero(a, "id")}"
             })));
             Rota(api, "/agenda", p =>
             {
-                int f = p.I("filial");
-                if (!Ids(p.s.u, "filiais").Contains(f)) return E("Clínica não encontrada.");
-                if (!DateTime.TryParseExact(p.Q("data"), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var dia)) return E("Data inválida.");
-                return R(O("agenda").Where(a => N(a, "filial") == f && Dia(a, "dia") == dia).OrderBy(a => T(a, "Hora"))
-                    .Select(a => new { Hora = T(a, "Hora"), Especialidade = a["Especialidade"]?.DeepClone(), Situacao = T(a, "Situacao"), Cor = T(a, "Cor"), Nome = T(a, "Nome") }));
+                int f = p.Inteiro("filial");
+                if (!Ids(p.sessao.usuario, "filiais").Contains(f)) return Erro("Clínica não encontrada.");
+                if (!DateTime.TryParseExact(p.Consulta("data"), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var dia)) return Erro("Data inválida.");
+                return Resposta(Objetos("agenda").Where(a => Numero(a, "filial") == f && Dia(a, "dia") == dia).OrderBy(a => Texto(a, "Hora"))
+                    .Select(a => new { Hora = Texto(a, "Hora"), Especialidade = a["Especialidade"]?.DeepClone(), Situacao = Texto(a, "Situacao"), Cor = Texto(a, "Cor"), Nome = Texto(a, "Nome") }));
             });
 
-            Rota(api, "/dependente", p => Busca(p.Q("tipo"), p.Q("valor")) is { } l
-                ? R(l.Select(b => new { id = N(b, "id"), nome = T(b, "nome"), cpf = T(b, "cpf"), carteira = T(b, "carteira") }))
-                : E("Tipo de pesquisa inválido."));
+            Rota(api, "/dependente", p => Busca(p.Consulta("tipo"), p.Consulta("valor")) is { } l
+                ? Resposta(l.Select(b => new { id = Numero(b, "id"), nome = Texto(b, "nome"), cpf = Texto(b, "cpf"), carteira = Texto(b, "carteira") }))
+                : Erro("Tipo de pesquisa inválido."));
             Rota(api, "/elegibilidadeBenef", p => Elegibilidade(p, true));
             Rota(api, "/elegibilidadedependente", p => Elegibilidade(p, false));
             Rota(api, "/consultaBiometriaFacial", Biometria);
 
-            Rota(api, "/documentacao", p => R(Docs(p.s).Where(d => string.IsNullOrEmpty(p.Q("dependenteId")) ? T(d, "gto") == p.Q("gto")?.Trim() : N(d, "dependenteId") == p.I("dependenteId")).Select(Doc)));
-            Rota(api, "/buscarCadastrosDocCadastral", p => R(Docs(p.s).Where(d => T(d, "gto") == p.Q("tipoCadastro")?.Trim()).Select(Doc)));
-            Rota(api, "/documentacaoArquivo", p => Docs(p.s).FirstOrDefault(d => N(d, "sequencial") == p.I("sequencial")) is { } d
-                ? R(O("arquivos").Where(a => N(a, "sequencial") == N(d, "sequencial")).Select(Arquivo))
-                : E("Procedimento não encontrado."));
-            Rota(api, "/documentacaoUploadArquivo", p => Docs(p.s).FirstOrDefault(d => N(d, "sequencial") == p.BI("sequencial")) is { } d
-                ? Anexar("arquivos", p, "sequencial", N(d, "sequencial"), true, "Arquivo enviado com sucesso.")
-                : E("Procedimento não encontrado."));
+            Rota(api, "/documentacao", p => Resposta(Documentos(p.sessao).Where(d => string.IsNullOrEmpty(p.Consulta("dependenteId")) ? Texto(d, "gto") == p.Consulta("gto")?.Trim() : Numero(d, "dependenteId") == p.Inteiro("dependenteId")).Select(Documento)));
+            Rota(api, "/buscarCadastrosDocCadastral", p => Resposta(Documentos(p.sessao).Where(d => Texto(d, "gto") == p.Consulta("tipoCadastro")?.Trim()).Select(Documento)));
+            Rota(api, "/documentacaoArquivo", p => Documentos(p.sessao).FirstOrDefault(d => Numero(d, "sequencial") == p.Inteiro("sequencial")) is { } d
+                ? Resposta(Objetos("arquivos").Where(a => Numero(a, "sequencial") == Numero(d, "sequencial")).Select(Arquivo))
+                : Erro("Procedimento não encontrado."));
+            Rota(api, "/documentacaoUploadArquivo", p => Documentos(p.sessao).FirstOrDefault(d => Numero(d, "sequencial") == p.CampoInteiro("sequencial")) is { } d
+                ? Anexar("arquivos", p, "sequencial", Numero(d, "sequencial"), true, "Arquivo enviado com sucesso.")
+                : Erro("Procedimento não encontrado."));
             Rota(api, "/documentacaoExclusaoArquivo", p =>
             {
-                var a = O("arquivos").FirstOrDefault(x => N(x, "id") == p.I("id") && Docs(p.s).Any(d => N(d, "sequencial") == N(x, "sequencial")));
-                if (a == null) return E("Arquivo não encontrado.");
-                L("arquivos").Remove(a);
-                return R(null, "Arquivo excluído com sucesso.");
+                var a = Objetos("arquivos").FirstOrDefault(x => Numero(x, "id") == p.Inteiro("id") && Documentos(p.sessao).Any(d => Numero(d, "sequencial") == Numero(x, "sequencial")));
+                if (a == null) return Erro("Arquivo não encontrado.");
+                Lista("arquivos").Remove(a);
+                return Resposta(null, "Arquivo excluído com sucesso.");
             });
-            Rota(api, "/documentacaoGTODentista", p => R(Gto(p.s, p.Q("gto"))));
-            Rota(api, "/documentacaoGTOArquivo", p => Gto(p.s, p.Q("gto"))
-                ? R(O("arquivosGTO").Where(a => T(a, "gto") == p.Q("gto").Trim()).Select(Arquivo))
-                : E("GTO não encontrada."));
-            Rota(api, "/documentacaoGTOUploadArquivo", p => Gto(p.s, p.B("gto"))
-                ? Anexar("arquivosGTO", p, "gto", p.B("gto").Trim(), false, "Arquivo enviado com sucesso.")
-                : E("GTO não encontrada."));
-            Rota(api, "/GTOUploadArquivo", p => Docs(p.s).Any(d => T(d, "gto") == p.B("gto")?.Trim() && V(d, "upload"))
-                ? Anexar("arquivosGTO", p, "gto", p.B("gto").Trim(), false, "GTO enviada com sucesso.")
-                : E("Upload não permitido para esta GTO."));
-            Rota(api, "/documentacaoGTODownloadArquivo", p => O("arquivosGTO").FirstOrDefault(a => N(a, "id") == p.I("id")) is { } a && Gto(p.s, T(a, "gto"))
-                ? R(T(a, "conteudo"))
-                : E("Arquivo não encontrado."));
+            Rota(api, "/documentacaoGTODentista", p => Resposta(Gto(p.sessao, p.Consulta("gto"))));
+            Rota(api, "/documentacaoGTOArquivo", p => Gto(p.sessao, p.Consulta("gto"))
+                ? Resposta(Objetos("arquivosGTO").Where(a => Texto(a, "gto") == p.Consulta("gto").Trim()).Select(Arquivo))
+                : Erro("GTO não encontrada."));
+            Rota(api, "/documentacaoGTOUploadArquivo", p => Gto(p.sessao, p.Campo("gto"))
+                ? Anexar("arquivosGTO", p, "gto", p.Campo("gto").Trim(), false, "Arquivo enviado com sucesso.")
+                : Erro("GTO não encontrada."));
+            Rota(api, "/GTOUploadArquivo", p => Documentos(p.sessao).Any(d => Texto(d, "gto") == p.Campo("gto")?.Trim() && Verdadeiro(d, "upload"))
+                ? Anexar("arquivosGTO", p, "gto", p.Campo("gto").Trim(), false, "GTO enviada com sucesso.")
+                : Erro("Upload não permitido para esta GTO."));
+            Rota(api, "/documentacaoGTODownloadArquivo", p => Objetos("arquivosGTO").FirstOrDefault(a => Numero(a, "id") == p.Inteiro("id")) is { } a && Gto(p.sessao, Texto(a, "gto"))
+                ? Resposta(Texto(a, "conteudo"))
+                : Erro("Arquivo não encontrado."));
             Rota(api, "/uploadNotaFiscal", NotaFiscal);
 
             Produtividade(api, "/produtividade/emaberto/{t}/{u}/{ini}/{fim}/{clinica:int}", (s, p) =>
             {
-                bool ok = DateTime.TryParseExact(p.Rv("ini"), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var ini)
-                        & DateTime.TryParseExact(p.Rv("fim"), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var fim);
-                return Procedimentos(s, p.I("clinica")).Where(d => ok && N(d, "lote") == 0 && Dia(d, "dia") >= ini && Dia(d, "dia") <= fim).OrderBy(d => N(d, "dia")).Select(Item);
+                bool ok = DateTime.TryParseExact(p.ValorRota("ini"), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var ini)
+                        & DateTime.TryParseExact(p.ValorRota("fim"), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var fim);
+                return Procedimentos(s, p.Inteiro("clinica")).Where(d => ok && Numero(d, "lote") == 0 && Dia(d, "dia") >= ini && Dia(d, "dia") <= fim).OrderBy(d => Numero(d, "dia")).Select(Item);
             });
-            Produtividade(api, "/produtividade/fechada/{t}/{u}/{clinica:int}", (s, p) => Lotes(s, "lotes", p.I("clinica")).Select(l =>
+            Produtividade(api, "/produtividade/fechada/{t}/{u}/{clinica:int}", (s, p) => Lotes(s, "lotes", p.Inteiro("clinica")).Select(l =>
             {
-                var ps = DoLote(N(l, "lote"));
-                var f = Financeiro(N(l, "loteFinanceiro"));
+                var ps = DoLote(Numero(l, "lote"));
+                var f = Financeiro(Numero(l, "loteFinanceiro"));
                 return new
                 {
-                    lote = N(l, "lote"), loteFinanceiro = N(l, "loteFinanceiro"), procedimentos = ps.Count, dataFechamento = Data(l, "diaFechamento"),
-                    dataPagamento = f == null ? "" : Data(f, "diaPagamento"), valorBrutoFormatado = Moeda(ps.Sum(d => M(d, "valor"))), notaFiscal = T(l, "notaFiscal")
+                    lote = Numero(l, "lote"), loteFinanceiro = Numero(l, "loteFinanceiro"), procedimentos = ps.Count, dataFechamento = Data(l, "diaFechamento"),
+                    dataPagamento = f == null ? "" : Data(f, "diaPagamento"), valorBrutoFormatado = Moeda(ps.Sum(d => Valor(d, "valor"))), notaFiscal = Texto(l, "notaFiscal")
                 };
             }));
-            Produtividade(api, "/produtividade/financeiro/{t}/{u}/{clinica:int}", (s, p) => Lotes(s, "financeiros", p.I("clinica")).Select(f =>
+            Produtividade(api, "/produtividade/financeiro/{t}/{u}/{clinica:int}", (s, p) => Lotes(s, "financeiros", p.Inteiro("clinica")).Select(f =>
             {
-                var pago = O("lotes").Where(l => N(l, "loteFinanceiro") == N(f, "loteFinanceiro")).SelectMany(l => DoLote(N(l, "lote"))).Sum(d => M(d, "valor"))
-                         + M(f, "acerto") - M(f, "glosa") - M(f, "analise");
+                var pago = Objetos("lotes").Where(l => Numero(l, "loteFinanceiro") == Numero(f, "loteFinanceiro")).SelectMany(l => DoLote(Numero(l, "lote"))).Sum(d => Valor(d, "valor"))
+                         + Valor(f, "acerto") - Valor(f, "glosa") - Valor(f, "analise");
                 return new
                 {
-                    loteFinanceiro = N(f, "loteFinanceiro"), prestador = T(Dentista(N(f, "dentista")), "nmEmpregado"), dataPagamento = Data(f, "diaPagamento"),
-                    acerto = M(f, "acerto"), glosa = M(f, "glosa"), analise = M(f, "analise"), valorPago = pago,
-                    valorLiquido = pago - f["aliquotas"].AsArray().Sum(a => decimal.Parse(T(a, "valorRetido").Replace(".", "").Replace(',', '.'), CultureInfo.InvariantCulture)),
-                    notaFiscal = T(f, "notaFiscal")
+                    loteFinanceiro = Numero(f, "loteFinanceiro"), prestador = Texto(Dentista(Numero(f, "dentista")), "nmEmpregado"), dataPagamento = Data(f, "diaPagamento"),
+                    acerto = Valor(f, "acerto"), glosa = Valor(f, "glosa"), analise = Valor(f, "analise"), valorPago = pago,
+                    valorLiquido = pago - f["aliquotas"].AsArray().Sum(a => decimal.Parse(Texto(a, "valorRetido").Replace(".", "").Replace(',', '.'), CultureInfo.InvariantCulture)),
+                    notaFiscal = Texto(f, "notaFiscal")
                 };
             }));
             Produtividade(api, "/produtividadeLote/Fechada/{t}/{u}/{lote:int}/{clinica:int}/{loteFinanceiro:int}", (s, p) =>
             {
-                int lote = p.I("lote"), lf = p.I("loteFinanceiro");
-                return Procedimentos(s, p.I("clinica")).Where(d => lote > 0 ? N(d, "lote") == lote
-                    : lf > 0 && O("lotes").Any(l => N(l, "lote") == N(d, "lote") && N(l, "loteFinanceiro") == lf)).OrderBy(d => N(d, "dia")).Select(Item);
+                int lote = p.Inteiro("lote"), lf = p.Inteiro("loteFinanceiro");
+                return Procedimentos(s, p.Inteiro("clinica")).Where(d => lote > 0 ? Numero(d, "lote") == lote
+                    : lf > 0 && Objetos("lotes").Any(l => Numero(l, "lote") == Numero(d, "lote") && Numero(l, "loteFinanceiro") == lf)).OrderBy(d => Numero(d, "dia")).Select(Item);
             });
             Produtividade(api, "/produtividadeLote/aliquotas/{t}/{u}/{loteFinanceiro:int}", (s, p) =>
-                Financeiro(p.I("loteFinanceiro")) is { } f && N(f, "dentista") == s.dentista ? f["aliquotas"].DeepClone() : new JsonArray());
+                Financeiro(p.Inteiro("loteFinanceiro")) is { } f && Numero(f, "dentista") == s.dentista ? f["aliquotas"].DeepClone() : new JsonArray());
 
-            Rota(v2, "/appconfiguracao", p => string.IsNullOrEmpty(p.B("chave")) ? E("Chave de acesso não informada.") : R(dados["configuracoes"].DeepClone()), false);
-            Rota(v2, "/banner", p => R(L("banners").DeepClone()));
+            Rota(v2, "/appconfiguracao", p => string.IsNullOrEmpty(p.Campo("chave")) ? Erro("Chave de acesso não informada.") : Resposta(dados["configuracoes"].DeepClone()), false);
+            Rota(v2, "/banner", p => Resposta(Lista("banners").DeepClone()));
 
             Rota(app, "/SYS/Clinico/Consultas/Gera_GTO.aspx", GeraGto, false, "GET");
             Rota(app, "/SYS/Clinico/FotosDigitalizadas/{nome}", p =>
-                (O("arquivos").FirstOrDefault(a => T(a, "nome") == p.Rv("nome")) ?? O("arquivosGTO").FirstOrDefault(a => T(a, "nome") + T(a, "extensao") == p.Rv("nome"))) is { } a
-                    ? Results.File(Convert.FromBase64String(T(a, "conteudo")), Tipo(T(a, "extensao")))
+                (Objetos("arquivos").FirstOrDefault(a => Texto(a, "nome") == p.ValorRota("nome")) ?? Objetos("arquivosGTO").FirstOrDefault(a => Texto(a, "nome") + Texto(a, "extensao") == p.ValorRota("nome"))) is { } a
+                    ? Results.File(Convert.FromBase64String(Texto(a, "conteudo")), Tipo(Texto(a, "extensao")))
                     : Results.NotFound(), false, "GET");
-            Rota(app, "/arquivos/utilitarios/{id:int}", p => O("utilitarios").FirstOrDefault(a => N(a, "id") == p.I("id")) is { } a
-                ? Results.File(Convert.FromBase64String(T(a, "conteudo")), Tipo(T(a, "extensao")), $"{T(a, "nome")}.{T(a, "extensao").TrimStart('.')}")
+            Rota(app, "/arquivos/utilitarios/{id:int}", p => Objetos("utilitarios").FirstOrDefault(a => Numero(a, "id") == p.Inteiro("id")) is { } a
+                ? Results.File(Convert.FromBase64String(Texto(a, "conteudo")), Tipo(Texto(a, "extensao")), $"{Texto(a, "nome")}.{Texto(a, "extensao").TrimStart('.')}")
                 : Results.NotFound(), false, "GET");
             return app;
         }
 
         // Reads the body (JSON or nothing), then runs the handler under one lock with the session found by the
         // token of the query or of the body (token, tokenSessao, usuarioLogado).
-        void Rota(IEndpointRouteBuilder g, string rota, Func<Pedido, IResult> f, bool sessao = true, string metodo = "POST") =>
-            g.MapMethods(rota, new[] { metodo }, async (HttpContext c) =>
+        void Rota(IEndpointRouteBuilder grupo, string rota, Func<Pedido, IResult> tratar, bool sessao = true, string metodo = "POST") =>
+            grupo.MapMethods(rota, new[] { metodo }, async (HttpContext contexto) =>
             {
                 JsonObject corpo = null;
-                try { corpo = JsonNode.Parse(await new StreamReader(c.Request.Body).ReadToEndAsync(), nos) as JsonObject; } catch (JsonException) { }
+                try { corpo = JsonNode.Parse(await new StreamReader(contexto.Request.Body).ReadToEndAsync(), opcoesNos) as JsonObject; } catch (JsonException) { }
                 lock (trava)
                 {
-                    var p = new Pedido { c = c, corpo = corpo };
-                    if (!sessao) return f(p);
-                    var t = p.Q("token") ?? p.B("token") ?? p.B("tokenSessao") ?? p.B("usuarioLogado");
-                    return (p.s = t == null ? null : sessoes.GetValueOrDefault(t)) == null ? E("Usuário não reconhecido.") : f(p);
+                    var p = new Pedido { contexto = contexto, corpo = corpo };
+                    if (!sessao) return tratar(p);
+                    var token = p.Consulta("token") ?? p.Campo("token") ?? p.Campo("tokenSessao") ?? p.Campo("usuarioLogado");
+                    return (p.sessao = token == null ? null : sessoes.GetValueOrDefault(token)) == null ? Erro("Usuário não reconhecido.") : tratar(p);
                 }
             });
 
         // Productivity lists: GET with {t} (session token) and {u} (the user's usuario) in the path, a bare JSON array back.
-        void Produtividade(IEndpointRouteBuilder g, string rota, Func<Sessao, Pedido, object> f) => Rota(g, rota, p =>
-            sessoes.GetValueOrDefault(p.Rv("t")) is { } s && p.Rv("u") == T(s.u, "usuario") ? Json(f(s, p)) : E("Usuário não reconhecido.", 401), false, "GET");
+        void Produtividade(IEndpointRouteBuilder grupo, string rota, Func<Sessao, Pedido, object> tratar) => Rota(grupo, rota, p =>
+            sessoes.GetValueOrDefault(p.ValorRota("t")) is { } s && p.ValorRota("u") == Texto(s.usuario, "usuario") ? Json(tratar(s, p)) : Erro("Usuário não reconhecido.", 401), false, "GET");
 
         IResult Login(Pedido p)
         {
             string login, senha;
             try
             {
-                var t = Encoding.UTF8.GetString(Convert.FromBase64String((p.Q("token") ?? "").Replace(' ', '+')));
-                login = Dig(t[..t.IndexOf(':')]);
+                var t = Encoding.UTF8.GetString(Convert.FromBase64String((p.Consulta("token") ?? "").Replace(' ', '+')));
+                login = Digitos(t[..t.IndexOf(':')]);
                 senha = t[(t.IndexOf(':') + 1)..];
             }
-            catch (Exception) { return E("Token de autenticação inválido."); }
-            var u = O("usuarios").FirstOrDefault(x => login != "" && (Dig(T(x, "cpf")) == login || Dig(T(x, "cnpj")) == login));
-            if (u == null || T(u, "senha") != Criptografia.EncriptarInterno(senha)) return E("Login ou senha inválidos.");
+            catch (Exception) { return Erro("Token de autenticação inválido."); }
+            var u = Objetos("usuarios").FirstOrDefault(x => login != "" && (Digitos(Texto(x, "cpf")) == login || Digitos(Texto(x, "cnpj")) == login));
+            if (u == null || Texto(u, "senha") != Criptografia.EncriptarInterno(senha)) return Erro("Login ou senha inválidos.");
             var fs = Filiais(u);
-            if (fs.Count == 0) return E("Nenhuma Clínica encontrada.");
-            var s = new Sessao { token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)), u = u, filial = N(fs[0], "id"), dentista = N(u, "codigoUsuario") };
+            if (fs.Count == 0) return Erro("Nenhuma Clínica encontrada.");
+            var s = new Sessao { token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)), usuario = u, filial = Numero(fs[0], "id"), dentista = Numero(u, "codigoUsuario") };
             sessoes[s.token] = s;
-            return R(Usuario(s), "Login efetuado com sucesso.");
+            return Resposta(Usuario(s), "Login efetuado com sucesso.");
         }
 
         // A clinic's user carries the dentist it works as (name and code); a dentist's carries his own.
-        object Usuario(Sessao s)
+        object Usuario(Sessao sessao)
         {
-            var f = Filial(s.filial);
-            var d = Dentista(s.dentista);
-            bool clinica = V(s.u, "isClinica");
+            var f = Filial(sessao.filial);
+            var d = Dentista(sessao.dentista);
+            bool clinica = Verdadeiro(sessao.usuario, "isClinica");
             return new
             {
-                nome = clinica ? T(d, "nmEmpregado") : T(s.u, "nome"), cpf = T(s.u, "cpf") ?? T(s.u, "cnpj"), email = T(s.u, "email"), telefone = T(s.u, "telefone"),
-                usuario = T(s.u, "usuario"), tokenSessao = s.token, tokenAutenticacao = s.token, codigoUsuario = s.dentista, codigoFilial = s.filial,
-                nomeFilial = T(f, "nome"), isClinica = clinica, trocaFilial = Filiais(s.u).Count > 1, biometriaFacialFilial = V(f, "biometriaFacial"), cdCargo = N(d, "cdCargo")
+                nome = clinica ? Texto(d, "nmEmpregado") : Texto(sessao.usuario, "nome"), cpf = Texto(sessao.usuario, "cpf") ?? Texto(sessao.usuario, "cnpj"), email = Texto(sessao.usuario, "email"), telefone = Texto(sessao.usuario, "telefone"),
+                usuario = Texto(sessao.usuario, "usuario"), tokenSessao = sessao.token, tokenAutenticacao = sessao.token, codigoUsuario = sessao.dentista, codigoFilial = sessao.filial,
+                nomeFilial = Texto(f, "nome"), isClinica = clinica, trocaFilial = Filiais(sessao.usuario).Count > 1, biometriaFacialFilial = Verdadeiro(f, "biometriaFacial"), cdCargo = Numero(d, "cdCargo")
             };
         }
 
         IResult TrocaDentista(Pedido p, bool trocar)
         {
-            int f = p.I("idFilial");
-            var d = Dentista(p.I("idDentista"));
-            if (d == null || !Ids(p.s.u, "filiais").Contains(f) || !Ids(d, "filiais").Contains(f) || !Proprio(p.s, d)) return E("Dentista não encontrado nesta clínica.");
-            if (trocar) (p.s.filial, p.s.dentista) = (f, p.I("idDentista"));
-            return R(Usuario(p.s), trocar ? "Dentista alterado com sucesso." : "");
+            int f = p.Inteiro("idFilial");
+            var d = Dentista(p.Inteiro("idDentista"));
+            if (d == null || !Ids(p.sessao.usuario, "filiais").Contains(f) || !Ids(d, "filiais").Contains(f) || !Proprio(p.sessao, d)) return Erro("Dentista não encontrado nesta clínica.");
+            if (trocar) (p.sessao.filial, p.sessao.dentista) = (f, p.Inteiro("idDentista"));
+            return Resposta(Usuario(p.sessao), trocar ? "Dentista alterado com sucesso." : "");
         }
 
         IResult EsqueciSenha(Pedido p)
         {
-            var cpf = Dig(p.Q("id"));
-            var u = O("usuarios").FirstOrDefault(x => cpf != "" && (Dig(T(x, "cpf")) == cpf || Dig(T(x, "cnpj")) == cpf));
-            if (u == null) return E("CPF não encontrado.");
+            var cpf = Digitos(p.Consulta("id"));
+            var u = Objetos("usuarios").FirstOrDefault(x => cpf != "" && (Digitos(Texto(x, "cpf")) == cpf || Digitos(Texto(x, "cnpj")) == cpf));
+            if (u == null) return Erro("CPF não encontrado.");
             var nova = $"Ix{RandomNumberGenerator.GetInt32(100000, 1000000)}@a";
             u["senha"] = Criptografia.EncriptarInterno(nova);
-            var email = T(u, "email") ?? "";
+            var email = Texto(u, "email") ?? "";
             // The e-mail a real server would send goes to the console.
             Console.WriteLine($"E-mail para {email}: sua nova senha de acesso é {nova}");
             int i = email.IndexOf('@');
-            return R(null, $"Uma nova senha foi enviada para o e-mail {(i > 1 ? email[0] + new string('*', i - 1) + email[i..] : email)}.", "Nova senha enviada");
+            return Resposta(null, $"Uma nova senha foi enviada para o e-mail {(i > 1 ? email[0] + new string('*', i - 1) + email[i..] : email)}.", "Nova senha enviada");
         }
 
         // With a session the user is the session's; without one (a change before logging in) the cpf names him.
         IResult AlterarSenha(Pedido p)
         {
-            var cpf = Dig(p.Q("cpf"));
-            var u = string.IsNullOrEmpty(p.Q("token")) ? O("usuarios").FirstOrDefault(x => cpf != "" && Dig(T(x, "cpf")) == cpf) : sessoes.GetValueOrDefault(p.Q("token"))?.u;
-            if (u == null || cpf != "" && cpf != Dig(T(u, "cpf")) && cpf != Dig(T(u, "cnpj"))) return E("Usuário não reconhecido.");
-            if (p.Q("senhaAtual")?.Replace(' ', '+') != T(u, "senha")) return E("Senha atual inválida.");
-            if (string.IsNullOrEmpty(p.Q("senhaNova"))) return E("Informe a nova senha.");
-            u["senha"] = p.Q("senhaNova").Replace(' ', '+');
-            return R(true, "Senha alterada com sucesso.");
+            var cpf = Digitos(p.Consulta("cpf"));
+            var u = string.IsNullOrEmpty(p.Consulta("token")) ? Objetos("usuarios").FirstOrDefault(x => cpf != "" && Digitos(Texto(x, "cpf")) == cpf) : sessoes.GetValueOrDefault(p.Consulta("token"))?.usuario;
+            if (u == null || cpf != "" && cpf != Digitos(Texto(u, "cpf")) && cpf != Digitos(Texto(u, "cnpj"))) return Erro("Usuário não reconhecido.");
+            if (p.Consulta("senhaAtual")?.Replace(' ', '+') != Texto(u, "senha")) return Erro("Senha atual inválida.");
+            if (string.IsNullOrEmpty(p.Consulta("senhaNova"))) return Erro("Informe a nova senha.");
+            u["senha"] = p.Consulta("senhaNova").Replace(' ', '+');
+            return Resposta(true, "Senha alterada com sucesso.");
         }
 
         IResult NovoChamado(Pedido p)
         {
-            var a = O("assuntos").FirstOrDefault(x => N(x, "id") == p.I("assuntoid"));
-            var d = a?["assuntosDetalhados"]?.AsArray().FirstOrDefault(x => N(x, "id") == p.I("assuntodetalhadoid"));
-            if (d == null) return E("Assunto inválido.");
-            if (string.IsNullOrWhiteSpace(p.Q("mensagem"))) return E("Informe a mensagem.");
-            int id = O("chamados").Select(x => N(x, "id")).DefaultIfEmpty().Max() + 1;
+            var a = Objetos("assuntos").FirstOrDefault(x => Numero(x, "id") == p.Inteiro("assuntoid"));
+            var d = a?["assuntosDetalhados"]?.AsArray().FirstOrDefault(x => Numero(x, "id") == p.Inteiro("assuntodetalhadoid"));
+            if (d == null) return Erro("Assunto inválido.");
+            if (string.IsNullOrWhiteSpace(p.Consulta("mensagem"))) return Erro("Informe a mensagem.");
+            int id = Objetos("chamados").Select(x => Numero(x, "id")).DefaultIfEmpty().Max() + 1;
             var c = new JsonObject
             {
-                ["id"] = id, ["protocolo"] = $"{DateTime.Now:yyyy}{id:D6}", ["usuario"] = T(p.s.u, "usuario"), ["data"] = Agora(), ["situacao"] = "ABERTO", ["cor"] = "#1565c0",
-                ["assunto"] = T(a, "descricao"), ["assuntoDetalhado"] = T(d, "descricao"), ["mensagens"] = new JsonArray(Mensagem(p.s, p.Q("mensagem")))
+                ["id"] = id, ["protocolo"] = $"{DateTime.Now:yyyy}{id:D6}", ["usuario"] = Texto(p.sessao.usuario, "usuario"), ["data"] = Agora(), ["situacao"] = "ABERTO", ["cor"] = "#1565c0",
+                ["assunto"] = Texto(a, "descricao"), ["assuntoDetalhado"] = Texto(d, "descricao"), ["mensagens"] = new JsonArray(Mensagem(p.sessao, p.Consulta("mensagem")))
             };
-            L("chamados").Add(c);
-            return R(Chamado(c), $"Chamado {T(c, "protocolo")} aberto com sucesso.");
+            Lista("chamados").Add(c);
+            return Resposta(Chamado(c), $"Chamado {Texto(c, "protocolo")} aberto com sucesso.");
         }
 
         IResult Elegibilidade(Pedido p, bool titulares)
         {
-            var l = Busca(p.Q("tipo"), p.Q("valor"));
-            if (l == null) return E("Tipo de pesquisa inválido.");
-            return R(l.Where(b => Titular(b) == titulares).Select(b =>
+            var l = Busca(p.Consulta("tipo"), p.Consulta("valor"));
+            if (l == null) return Erro("Tipo de pesquisa inválido.");
+            return Resposta(l.Where(b => Titular(b) == titulares).Select(b =>
             {
-                var t = O("beneficiarios").FirstOrDefault(x => Titular(x) && N(x, "cd_associado") == N(b, "cd_associado"));
-                bool bio = V(b, "eleBiometria");
+                var t = Objetos("beneficiarios").FirstOrDefault(x => Titular(x) && Numero(x, "cd_associado") == Numero(b, "cd_associado"));
+                bool bio = Verdadeiro(b, "eleBiometria");
                 return new
                 {
-                    cd_sequencial = N(b, "id"), cd_associado = N(b, "cd_associado"), cd_sequencial_depTitular = N(t, "id"), eleId = N(b, "eleId"),
-                    nm_dependente = T(b, "nome"), parentescoNome = T(b, "parentesco"), nm_plano = T(b, "plano"), eleBiometria = bio,
+                    cd_sequencial = Numero(b, "id"), cd_associado = Numero(b, "cd_associado"), cd_sequencial_depTitular = Numero(t, "id"), eleId = Numero(b, "eleId"),
+                    nm_dependente = Texto(b, "nome"), parentescoNome = Texto(b, "parentesco"), nm_plano = Texto(b, "plano"), eleBiometria = bio,
                     eleBiometriaDescricao = bio ? "BIOMETRIA CADASTRADA" : "BIOMETRIA NÃO CADASTRADA", eleBiometriaCor = bio ? "#2e7d32" : "#c62828"
                 };
             }));
@@ -346,58 +346,59 @@ namespace IxvoZa.Portal
         // Registers the face of the beneficiary CodigoDependente when base64Image holds a JPEG or PNG picture.
         IResult Biometria(Pedido p)
         {
-            var b = Benef(p.BI("CodigoDependente"));
-            var img = Bytes(p.B("base64Image"));
+            var b = Beneficiario(p.CampoInteiro("CodigoDependente"));
+            var img = Bytes(p.Campo("base64Image"));
             var req = (++requisicoes).ToString();
-            if (b == null) return R(new { CodigoRetorno = 0, Mensagem = "Beneficiário não encontrado.", IDRequisicao = req, PessoaID = (string)null });
-            if (V(b, "eleBiometria")) return R(new { CodigoRetorno = 2, Mensagem = "Registro biométrico já realizado.", IDRequisicao = req, PessoaID = "P" + N(b, "id") });
-            if (img is not ([0xFF, 0xD8, ..] or [0x89, 0x50, 0x4E, 0x47, ..])) return R(new { CodigoRetorno = 0, Mensagem = "Face não detectada na imagem enviada.", IDRequisicao = req, PessoaID = (string)null });
+            if (b == null) return Resposta(new { CodigoRetorno = 0, Mensagem = "Beneficiário não encontrado.", IDRequisicao = req, PessoaID = (string)null });
+            if (Verdadeiro(b, "eleBiometria")) return Resposta(new { CodigoRetorno = 2, Mensagem = "Registro biométrico já realizado.", IDRequisicao = req, PessoaID = "P" + Numero(b, "id") });
+            if (img is not ([0xFF, 0xD8, ..] or [0x89, 0x50, 0x4E, 0x47, ..])) return Resposta(new { CodigoRetorno = 0, Mensagem = "Face não detectada na imagem enviada.", IDRequisicao = req, PessoaID = (string)null });
             b["eleBiometria"] = true;
-            return R(new { CodigoRetorno = 1, Mensagem = "Biometria facial cadastrada com sucesso.", IDRequisicao = req, PessoaID = "P" + N(b, "id") });
+            return Resposta(new { CodigoRetorno = 1, Mensagem = "Biometria facial cadastrada com sucesso.", IDRequisicao = req, PessoaID = "P" + Numero(b, "id") });
         }
 
         // nomeCompleto: documentation files are named with their extension (served by that name); GTO files without it.
         IResult Anexar(string lista, Pedido p, string chave, JsonNode valor, bool nomeCompleto, string mensagem)
         {
-            if (Bytes(p.B("arquivoConteudo")) == null) return E("Arquivo inválido.");
-            int id = O("arquivos").Concat(O("arquivosGTO")).Select(a => N(a, "id")).DefaultIfEmpty().Max() + 1;
-            var ext = "." + (p.B("arquivoExtensao") ?? "").TrimStart('.').ToLowerInvariant();
+            if (Bytes(p.Campo("arquivoConteudo")) == null) return Erro("Arquivo inválido.");
+            int id = Objetos("arquivos").Concat(Objetos("arquivosGTO")).Select(a => Numero(a, "id")).DefaultIfEmpty().Max() + 1;
+            var ext = "." + (p.Campo("arquivoExtensao") ?? "").TrimStart('.').ToLowerInvariant();
             var a = new JsonObject
             {
-                ["id"] = id, [chave] = valor, ["nome"] = $"{id}_{Path.GetFileName(p.B("arquivoNome") ?? "")}" + (nomeCompleto ? ext : ""),
-                ["extensao"] = ext, ["conteudo"] = p.B("arquivoConteudo")
+                ["id"] = id, [chave] = valor, ["nome"] = $"{id}_{Path.GetFileName(p.Campo("arquivoNome") ?? "")}" + (nomeCompleto ? ext : ""),
+                ["extensao"] = ext, ["conteudo"] = p.Campo("arquivoConteudo")
             };
-            L(lista).Add(a);
-            return R(Arquivo(a), mensagem);
+            Lista(lista).Add(a);
+            return Resposta(Arquivo(a), mensagem);
         }
 
         IResult NotaFiscal(Pedido p)
         {
-            int lote = p.BI("lote"), lf = p.BI("loteFinanceiro");
-            var alvo = lote > 0 ? O("lotes").FirstOrDefault(l => N(l, "lote") == lote) : Financeiro(lf);
-            if (alvo == null || N(alvo, "dentista") != p.s.dentista || N(alvo, "filial") != p.BI("filial")) return E("Lote não encontrado.");
-            var ext = "." + (p.B("arquivoExtensao") ?? "").TrimStart('.').ToLowerInvariant();
-            if (Bytes(p.B("arquivoConteudo")) == null || !new[] { ".pdf", ".jpg", ".jpeg", ".png" }.Contains(ext)) return E("Arquivo inválido: envie um PDF ou uma imagem.");
-            alvo["notaFiscal"] = Path.GetFileName(p.B("arquivoNome") ?? "") + ext;
-            return R(null, "Nota fiscal enviada com sucesso.");
+            int lote = p.CampoInteiro("lote"), lf = p.CampoInteiro("loteFinanceiro");
+            var alvo = lote > 0 ? Objetos("lotes").FirstOrDefault(l => Numero(l, "lote") == lote) : Financeiro(lf);
+            if (alvo == null || Numero(alvo, "dentista") != p.sessao.dentista || Numero(alvo, "filial") != p.CampoInteiro("filial")) return Erro("Lote não encontrado.");
+            var ext = "." + (p.Campo("arquivoExtensao") ?? "").TrimStart('.').ToLowerInvariant();
+            if (Bytes(p.Campo("arquivoConteudo")) == null || !new[] { ".pdf", ".jpg", ".jpeg", ".png" }.Contains(ext)) return Erro("Arquivo inválido: envie um PDF ou uma imagem.");
+            alvo["notaFiscal"] = Path.GetFileName(p.Campo("arquivoNome") ?? "") + ext;
+            alvo["notaFiscalConteudo"] = p.Campo("arquivoConteudo");
+            return Resposta(null, "Nota fiscal enviada com sucesso.");
         }
 
         // Needs only that a token is sent; the GTO must be printable (impressao).
         IResult GeraGto(Pedido p)
         {
-            if (string.IsNullOrEmpty(p.Q("token"))) return Results.Unauthorized();
-            var ds = O("documentacao").Where(d => T(d, "gto") == p.Q("gto") && V(d, "impressao")
-                && (string.IsNullOrEmpty(p.Q("dependente")) || N(d, "dependenteId").ToString() == p.Q("dependente"))
-                && (string.IsNullOrEmpty(p.Q("dentista")) || N(d, "dentistaId").ToString() == p.Q("dentista"))).ToList();
+            if (string.IsNullOrEmpty(p.Consulta("token"))) return Results.Unauthorized();
+            var ds = Objetos("documentacao").Where(d => Texto(d, "gto") == p.Consulta("gto") && Verdadeiro(d, "impressao")
+                && (string.IsNullOrEmpty(p.Consulta("dependente")) || Numero(d, "dependenteId").ToString() == p.Consulta("dependente"))
+                && (string.IsNullOrEmpty(p.Consulta("dentista")) || Numero(d, "dentistaId").ToString() == p.Consulta("dentista"))).ToList();
             if (ds.Count == 0) return Results.NotFound();
-            var b = Benef(N(ds[0], "dependenteId"));
+            var b = Beneficiario(Numero(ds[0], "dependenteId"));
             var linhas = new List<string>
             {
-                "GUIA DE TRATAMENTO ODONTOLÓGICO - GTO " + p.Q("gto"), "",
-                $"Paciente: {T(b, "nome")}   Carteira: {T(b, "carteira")}", $"Dentista: {T(Dentista(N(ds[0], "dentistaId")), "nmEmpregado")}",
-                $"Clínica: {T(Filial(N(ds[0], "filial")), "nome")}", "", "Procedimentos:"
+                "GUIA DE TRATAMENTO ODONTOLÓGICO - GTO " + p.Consulta("gto"), "",
+                $"Paciente: {Texto(b, "nome")}   Carteira: {Texto(b, "carteira")}", $"Dentista: {Texto(Dentista(Numero(ds[0], "dentistaId")), "nmEmpregado")}",
+                $"Clínica: {Texto(Filial(Numero(ds[0], "filial")), "nome")}", "", "Procedimentos:"
             };
-            linhas.AddRange(ds.Select(d => $"{Data(d, "dia")}   {T(d, "nome")}   {Moeda(M(d, "valor"))}"));
+            linhas.AddRange(ds.Select(d => $"{Data(d, "dia")}   {Texto(d, "nome")}   {Moeda(Valor(d, "valor"))}"));
             return Results.File(Pdf(linhas), "application/pdf");
         }
 
@@ -432,74 +433,74 @@ namespace IxvoZa.Portal
         List<JsonObject> Busca(string tipo, string valor)
         {
             var v = (valor ?? "").Trim();
-            var dv = Dig(v);
-            var bs = O("beneficiarios").ToList();
+            var dv = Digitos(v);
+            var bs = Objetos("beneficiarios").ToList();
             Func<JsonObject, bool> f = (tipo ?? "").Trim().ToUpperInvariant() switch
             {
-                "CPF ASSOCIADO" => b => bs.Any(t => Titular(t) && dv != "" && Dig(T(t, "cpf")) == dv && N(t, "cd_associado") == N(b, "cd_associado")),
-                "CPF DEPENDENTE" => b => dv != "" && Dig(T(b, "cpf")) == dv,
-                "CARTEIRA" => b => dv != "" && Dig(T(b, "carteira")) == dv,
-                "NOME" => b => v != "" && T(b, "nome").Contains(v, StringComparison.OrdinalIgnoreCase),
-                "ID DEPENDENTE" => b => N(b, "id").ToString() == v,
+                "CPF ASSOCIADO" => b => bs.Any(t => Titular(t) && dv != "" && Digitos(Texto(t, "cpf")) == dv && Numero(t, "cd_associado") == Numero(b, "cd_associado")),
+                "CPF DEPENDENTE" => b => dv != "" && Digitos(Texto(b, "cpf")) == dv,
+                "CARTEIRA" => b => dv != "" && Digitos(Texto(b, "carteira")) == dv,
+                "NOME" => b => v != "" && Texto(b, "nome").Contains(v, StringComparison.OrdinalIgnoreCase),
+                "ID DEPENDENTE" => b => Numero(b, "id").ToString() == v,
                 _ => null
             };
             return f == null ? null : bs.Where(f).ToList();
         }
 
         // A clinic sees its clinics' procedures; a dentist those of his own registrations there.
-        IEnumerable<JsonObject> Docs(Sessao s) => O("documentacao").Where(d => Ids(s.u, "filiais").Contains(N(d, "filial")) && (V(s.u, "isClinica") || Proprio(s, Dentista(N(d, "dentistaId")))));
-        bool Gto(Sessao s, string gto) => !string.IsNullOrWhiteSpace(gto) && Docs(s).Any(d => T(d, "gto") == gto.Trim());
-        object Doc(JsonObject d) => new
+        IEnumerable<JsonObject> Documentos(Sessao sessao) => Objetos("documentacao").Where(d => Ids(sessao.usuario, "filiais").Contains(Numero(d, "filial")) && (Verdadeiro(sessao.usuario, "isClinica") || Proprio(sessao, Dentista(Numero(d, "dentistaId")))));
+        bool Gto(Sessao sessao, string gto) => !string.IsNullOrWhiteSpace(gto) && Documentos(sessao).Any(d => Texto(d, "gto") == gto.Trim());
+        object Documento(JsonObject d) => new
         {
-            sequencial = N(d, "sequencial"), gto = T(d, "gto"), nome = T(d, "nome"), dependenteId = N(d, "dependenteId"), dependenteNome = T(Benef(N(d, "dependenteId")), "nome"),
-            dentistaId = N(d, "dentistaId"), dentistaNome = T(Dentista(N(d, "dentistaId")), "nmEmpregado"), data = Data(d, "dia"), impressao = V(d, "impressao"), upload = V(d, "upload")
+            sequencial = Numero(d, "sequencial"), gto = Texto(d, "gto"), nome = Texto(d, "nome"), dependenteId = Numero(d, "dependenteId"), dependenteNome = Texto(Beneficiario(Numero(d, "dependenteId")), "nome"),
+            dentistaId = Numero(d, "dentistaId"), dentistaNome = Texto(Dentista(Numero(d, "dentistaId")), "nmEmpregado"), data = Data(d, "dia"), impressao = Verdadeiro(d, "impressao"), upload = Verdadeiro(d, "upload")
         };
-        static object Arquivo(JsonObject a) => new { id = N(a, "id"), nome = T(a, "nome"), extensao = T(a, "extensao") };
+        static object Arquivo(JsonObject a) => new { id = Numero(a, "id"), nome = Texto(a, "nome"), extensao = Texto(a, "extensao") };
 
         // Productivity belongs to the session's dentist at a clinic of the user.
-        IEnumerable<JsonObject> Procedimentos(Sessao s, int clinica) => O("documentacao").Where(d => N(d, "filial") == clinica && N(d, "dentistaId") == s.dentista && Ids(s.u, "filiais").Contains(clinica));
-        IEnumerable<JsonObject> Lotes(Sessao s, string lista, int clinica) => O(lista).Where(l => N(l, "filial") == clinica && N(l, "dentista") == s.dentista && Ids(s.u, "filiais").Contains(clinica));
-        List<JsonObject> DoLote(int lote) => O("documentacao").Where(d => N(d, "lote") == lote).ToList();
-        JsonObject Financeiro(int lf) => O("financeiros").FirstOrDefault(f => N(f, "loteFinanceiro") == lf);
+        IEnumerable<JsonObject> Procedimentos(Sessao sessao, int clinica) => Objetos("documentacao").Where(d => Numero(d, "filial") == clinica && Numero(d, "dentistaId") == sessao.dentista && Ids(sessao.usuario, "filiais").Contains(clinica));
+        IEnumerable<JsonObject> Lotes(Sessao sessao, string lista, int clinica) => Objetos(lista).Where(l => Numero(l, "filial") == clinica && Numero(l, "dentista") == sessao.dentista && Ids(sessao.usuario, "filiais").Contains(clinica));
+        List<JsonObject> DoLote(int lote) => Objetos("documentacao").Where(d => Numero(d, "lote") == lote).ToList();
+        JsonObject Financeiro(int loteFinanceiro) => Objetos("financeiros").FirstOrDefault(f => Numero(f, "loteFinanceiro") == loteFinanceiro);
         // A procedure without a date ("dia") in the data is sent with an empty date.
-        object Item(JsonObject d) => new { id = N(d, "sequencial"), data = d["dia"] == null ? "" : Data(d, "dia"), valorFormatado = Moeda(M(d, "valor")), servico = T(d, "nome"), associado = T(Benef(N(d, "dependenteId")), "nome") };
+        object Item(JsonObject d) => new { id = Numero(d, "sequencial"), data = d["dia"] == null ? "" : Data(d, "dia"), valorFormatado = Moeda(Valor(d, "valor")), servico = Texto(d, "nome"), associado = Texto(Beneficiario(Numero(d, "dependenteId")), "nome") };
 
-        IEnumerable<JsonObject> Chamados(Sessao s) => O("chamados").Where(c => T(c, "usuario") == T(s.u, "usuario"));
+        IEnumerable<JsonObject> Chamados(Sessao sessao) => Objetos("chamados").Where(c => Texto(c, "usuario") == Texto(sessao.usuario, "usuario"));
         static object Chamado(JsonObject c) => new
         {
-            id = N(c, "id"), protocolo = T(c, "protocolo"), data = T(c, "data"), situacao = T(c, "situacao"), cor = T(c, "cor"), assunto = T(c, "assunto"), assuntoDetalhado = T(c, "assuntoDetalhado")
+            id = Numero(c, "id"), protocolo = Texto(c, "protocolo"), data = Texto(c, "data"), situacao = Texto(c, "situacao"), cor = Texto(c, "cor"), assunto = Texto(c, "assunto"), assuntoDetalhado = Texto(c, "assuntoDetalhado")
         };
-        static JsonObject Mensagem(Sessao s, string texto) => new() { ["data"] = Agora(), ["responsavel"] = T(s.u, "nome"), ["mensagem"] = texto };
+        static JsonObject Mensagem(Sessao sessao, string texto) => new() { ["data"] = Agora(), ["responsavel"] = Texto(sessao.usuario, "nome"), ["mensagem"] = texto };
 
-        List<JsonObject> Filiais(JsonObject u) => Ids(u, "filiais").Select(Filial).Where(f => f != null).ToList();
-        JsonObject Filial(int id) => O("filiais").FirstOrDefault(f => N(f, "id") == id);
-        JsonObject Dentista(int id) => O("dentistas").FirstOrDefault(d => N(d, "cdFuncionario") == id);
-        JsonObject Benef(int id) => O("beneficiarios").FirstOrDefault(b => N(b, "id") == id);
-        static bool Titular(JsonObject b) => T(b, "parentesco") == "TITULAR";
-        static bool Proprio(Sessao s, JsonObject d) => V(s.u, "isClinica") || d != null && Dig(T(d, "cpf")) == Dig(T(s.u, "cpf"));
+        List<JsonObject> Filiais(JsonObject usuario) => Ids(usuario, "filiais").Select(Filial).Where(f => f != null).ToList();
+        JsonObject Filial(int id) => Objetos("filiais").FirstOrDefault(f => Numero(f, "id") == id);
+        JsonObject Dentista(int id) => Objetos("dentistas").FirstOrDefault(d => Numero(d, "cdFuncionario") == id);
+        JsonObject Beneficiario(int id) => Objetos("beneficiarios").FirstOrDefault(b => Numero(b, "id") == id);
+        static bool Titular(JsonObject b) => Texto(b, "parentesco") == "TITULAR";
+        static bool Proprio(Sessao sessao, JsonObject d) => Verdadeiro(sessao.usuario, "isClinica") || d != null && Digitos(Texto(d, "cpf")) == Digitos(Texto(sessao.usuario, "cpf"));
 
-        JsonArray L(string k) => dados[k].AsArray();
-        IEnumerable<JsonObject> O(string k) => L(k).Select(n => n.AsObject());
-        static IEnumerable<int> Ids(JsonNode o, string k) => o?[k]?.AsArray().Select(n => int.Parse(n.ToJsonString())) ?? Enumerable.Empty<int>();
-        static string Txt(JsonNode n) => n == null ? null : n.GetValueKind() == JsonValueKind.String ? n.GetValue<string>() : n.ToJsonString();
-        static string T(JsonNode o, string k) => Txt(o?[k]);
-        static int N(JsonNode o, string k) => int.TryParse(T(o, k), out var i) ? i : 0;
-        static decimal M(JsonNode o, string k) => decimal.TryParse(T(o, k), NumberStyles.Number, CultureInfo.InvariantCulture, out var d) ? d : 0;
-        static bool V(JsonNode o, string k) => T(o, k) == "true";
-        static string Dig(string s) => new((s ?? "").Where(char.IsDigit).ToArray());
+        JsonArray Lista(string chave) => dados[chave].AsArray();
+        IEnumerable<JsonObject> Objetos(string chave) => Lista(chave).Select(n => n.AsObject());
+        static IEnumerable<int> Ids(JsonNode objeto, string chave) => objeto?[chave]?.AsArray().Select(n => int.Parse(n.ToJsonString())) ?? Enumerable.Empty<int>();
+        static string Texto(JsonNode no) => no == null ? null : no.GetValueKind() == JsonValueKind.String ? no.GetValue<string>() : no.ToJsonString();
+        static string Texto(JsonNode objeto, string chave) => Texto(objeto?[chave]);
+        static int Numero(JsonNode objeto, string chave) => int.TryParse(Texto(objeto, chave), out var i) ? i : 0;
+        static decimal Valor(JsonNode objeto, string chave) => decimal.TryParse(Texto(objeto, chave), NumberStyles.Number, CultureInfo.InvariantCulture, out var d) ? d : 0;
+        static bool Verdadeiro(JsonNode objeto, string chave) => Texto(objeto, chave) == "true";
+        static string Digitos(string texto) => new((texto ?? "").Where(char.IsDigit).ToArray());
         // Dates in the data file are days counted from the day the server starts.
-        DateTime Dia(JsonNode o, string k) => hoje.AddDays(N(o, k));
-        string Data(JsonNode o, string k) => Dia(o, k).ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
+        DateTime Dia(JsonNode objeto, string chave) => hoje.AddDays(Numero(objeto, chave));
+        string Data(JsonNode objeto, string chave) => Dia(objeto, chave).ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
         static string Agora() => DateTime.Now.ToString("dd/MM/yyyy HH:mm", CultureInfo.InvariantCulture);
-        static string Moeda(decimal v) => "R$ " + v.ToString("#,0.00", new NumberFormatInfo { NumberDecimalSeparator = ",", NumberGroupSeparator = "." });
+        static string Moeda(decimal valor) => "R$ " + valor.ToString("#,0.00", new NumberFormatInfo { NumberDecimalSeparator = ",", NumberGroupSeparator = "." });
         static byte[] Bytes(string b64) { try { var b = Convert.FromBase64String(b64 ?? ""); return b.Length > 0 ? b : null; } catch (FormatException) { return null; } }
         static string Tipo(string ext) => ext?.TrimStart('.').ToLowerInvariant() switch
         {
             "pdf" => "application/pdf", "png" => "image/png", "jpg" or "jpeg" => "image/jpeg", "txt" => "text/plain; charset=utf-8", _ => "application/octet-stream"
         };
 
-        static IResult Json(object o, int status = 200) => Results.Text(JsonSerializer.Serialize(o, json), "application/json; charset=utf-8", null, status);
-        static IResult R(object conteudo, string mensagem = "", string titulo = null) => Json(new { verdadeiro = true, mensagem, titulo, retornoTipo = "Data", conteudo });
-        static IResult E(string mensagem, int status = 200) => Json(new { verdadeiro = false, mensagem, titulo = (string)null, retornoTipo = "Data", conteudo = (object)null }, status);
+        static IResult Json(object objeto, int status = 200) => Results.Text(JsonSerializer.Serialize(objeto, opcoesJson), "application/json; charset=utf-8", null, status);
+        static IResult Resposta(object conteudo, string mensagem = "", string titulo = null) => Json(new { verdadeiro = true, mensagem, titulo, retornoTipo = "Data", conteudo });
+        static IResult Erro(string mensagem, int status = 200) => Json(new { verdadeiro = false, mensagem, titulo = (string)null, retornoTipo = "Data", conteudo = (object)null }, status);
     }
 }
