@@ -31,9 +31,11 @@ namespace PanCardView
         // The controls laid over the cards (indicators, arrows).
         public IList<View> Children { get; } = new List<View>();
 
+        List<object> Itens => ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+
         void SelecionarPrimeiro()
         {
-            var itens = ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+            var itens = Itens;
             if (SelectedItem == null || !itens.Contains(SelectedItem))
                 SelectedItem = itens.FirstOrDefault();
         }
@@ -51,7 +53,7 @@ namespace PanCardView
 
         internal void Mover(int passo)
         {
-            var itens = ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+            var itens = Itens;
             int i = itens.IndexOf(SelectedItem) + passo;
             if (i >= 0 && i < itens.Count)
                 SelectedItem = itens[i];
