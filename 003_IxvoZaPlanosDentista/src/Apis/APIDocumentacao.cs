@@ -205,12 +205,13 @@ namespace IxvoZa.Planos.Dentista.Apis
             // URL-safe.
             var webRequest = HttpWebRequest.CreateHttp(new Uri(BaseApp.configuracoes.webApp + "/SYS/Clinico/Consultas/Gera_GTO.aspx?token=" + BaseApp.tokenGTO + "&dependente=" + dependente + "&dentista=" + dentista + "&gto=" + gto + "&imprimir=1"));
             webRequest.ContentType = "application/pdf";
-            var webResponse = await webRequest.GetResponseAsync();
+            using var webResponse = await webRequest.GetResponseAsync();
             using (var ms = new System.IO.MemoryStream())
             {
                 // The whole response is buffered in memory before returning; a failing HTTP status
                 // surfaces as a WebException from GetResponseAsync.
-                await webResponse.GetResponseStream().CopyToAsync(ms);
+                using var resposta = webResponse.GetResponseStream();
+                await resposta.CopyToAsync(ms);
                 imgData = ms.ToArray();
             }
             return imgData;

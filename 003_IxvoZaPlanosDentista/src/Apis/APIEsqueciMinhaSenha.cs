@@ -16,7 +16,7 @@ namespace IxvoZa.Planos.Dentista.Apis
         /// </summary>
         public async Task<EsqueciMinhaSenha> EsqueciSenha(string avaliacaoConsulta)
         {
-            var httpRetorno = await httpRequisicao.post($"/esqueciMinhaSenha?id={ avaliacaoConsulta }");
+            var httpRetorno = await httpRequisicao.post($"/esqueciMinhaSenha?id={ Uri.EscapeDataString(avaliacaoConsulta) }");
             var retorno = JsonConvert.DeserializeObject<ApiRetorno>(httpRetorno.conteudo);
 
             if (retorno.verdadeiro)

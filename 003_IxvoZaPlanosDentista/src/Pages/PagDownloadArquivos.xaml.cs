@@ -33,7 +33,7 @@ namespace IxvoZa.Planos.Dentista.Pages
             }
 			catch (Exception ex)
 			{
-                Exception exc = new Exception(ex.Message);
+                await DisplayAlert("Erro", ex.Message, "OK");
             }
 			finally
 			{

@@ -49,9 +49,10 @@ namespace IxvoZa.Planos.Dentista.ViewModels
                 if (arquivo != null)
                 {
                     byte[] data;
+                    using (var foto = arquivo.GetStream())
                     using (var ms = new MemoryStream())
                     {
-                        arquivo.GetStream().CopyTo(ms);
+                        foto.CopyTo(ms);
                         data = ms.ToArray();
                     }
                     // The API takes no extension, so the name keeps it, e.g. "foto.jpg".

@@ -88,15 +88,16 @@ namespace IxvoZa.Planos.Dentista.ViewModels {
                 if (foto != null)
                 {
                     // Only the rotated stream below is used to build the image bytes.
-                    var stream = foto.GetStream();
+                    using var stream = foto.GetStream();
 
                     byte[] resultadoBytes;
 
+                    using (var rotacionada = foto.GetStreamWithImageRotatedForExternalStorage())
                     using (var ms = new MemoryStream())
                     {
                         // Uses the rotated copy so the encoded image has the orientation the
                         // camera reported.
-                        foto.GetStreamWithImageRotatedForExternalStorage().CopyTo(ms);
+                        rotacionada.CopyTo(ms);
                         resultadoBytes = ms.ToArray();
                     }
 

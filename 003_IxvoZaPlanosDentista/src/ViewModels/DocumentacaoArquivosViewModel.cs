@@ -134,7 +134,7 @@ namespace IxvoZa.Planos.Dentista.ViewModels
 
                 if (arquivo != null)
                 {
-                    var stream = arquivo.GetStream();
+                    using var stream = arquivo.GetStream();
                     byte[] data;
                     using (MemoryStream ms = new MemoryStream())
                     {

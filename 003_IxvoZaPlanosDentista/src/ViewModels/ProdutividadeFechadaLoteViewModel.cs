@@ -165,9 +165,8 @@ namespace IxvoZa.Planos.Dentista.ViewModels
                         result = await FilePicker.PickAsync(new PickOptions { FileTypes = FilePickerFileType.Pdf, PickerTitle = "Selecione um PDF:" });
                         if (result != null)
                         {
-                            // A picked file whose name does not end in "pdf" leaves streamPdf null
-                            // while result stays set, so the PDF branch below throws and the error
-                            // alert shows.
+                            // A picked file whose name does not end in "pdf" leaves streamPdf null,
+                            // and nothing is uploaded.
                             if (result.FileName.EndsWith("pdf", StringComparison.OrdinalIgnoreCase))
                             {
                                 streamPdf = await result.OpenReadAsync();
@@ -178,7 +177,7 @@ namespace IxvoZa.Planos.Dentista.ViewModels
 
                 if (arquivo != null)
                 {
-                    var stream = arquivo.GetStream();
+                    using var stream = arquivo.GetStream();
 
                     byte[] buffer;
 
@@ -222,10 +221,11 @@ namespace IxvoZa.Planos.Dentista.ViewModels
                             await this.pagina.DisplayAlert("Sucesso", mensagem, "OK");
                         });
                 }
-                else if (result != null)
+                else if (streamPdf != null)
                 {
                     byte[] buffer;
 
+                    using (streamPdf)
                     using(MemoryStream ms = new MemoryStream())
                     {
                         streamPdf.CopyTo(ms);

@@ -139,8 +139,7 @@ namespace IxvoZa.Planos.Dentista.ViewModels
                             if (fileResult != null)
                             {
                                 // A picked file whose name does not end in "pdf" leaves streamPdf
-                                // null while fileResult is set, so the PDF branch below then reads
-                                // from a null stream.
+                                // null, and nothing is uploaded.
                                 if (fileResult.FileName.EndsWith("pdf", StringComparison.OrdinalIgnoreCase))
                                 {
                                     streamPdf = await fileResult.OpenReadAsync();
@@ -156,7 +155,7 @@ namespace IxvoZa.Planos.Dentista.ViewModels
                 // in a single run.
                 if (arquivo != null) // IMAGEM
                 {
-                    Stream arquivoSelecionado = arquivo.GetStream();
+                    using Stream arquivoSelecionado = arquivo.GetStream();
 
                     using (var memoryStream = new MemoryStream())
                     {
@@ -190,8 +189,9 @@ namespace IxvoZa.Planos.Dentista.ViewModels
                             await pagina.DisplayAlert("Sucesso", mensagem, "OK");
                         });
                 }
-                else if (fileResult != null) // PDF
+                else if (streamPdf != null) // PDF
                 {
+                    using (streamPdf)
                     using (MemoryStream ms = new MemoryStream())
                     {
                         streamPdf.CopyTo(ms);

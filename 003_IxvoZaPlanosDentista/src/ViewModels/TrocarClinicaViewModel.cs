@@ -40,20 +40,20 @@ namespace IxvoZa.Planos.Dentista.ViewModels
                 bool biometriaFacialFilial = false;
 
                 // The sheet only appears with more than one branch. With exactly one it is used
-                // directly; with none, FirstOrDefault yields null and filial.id throws.
+                // directly; with none the user is told no clinic was found.
                 if (filiais.Count > 1)
                 {
-                    string[] options = filiais.Select(f => f.nome).ToArray();
+                    string[] options = filiais.Select(f => $"{f.id} - {f.nome}").ToArray();
                     string nomeFilial = "";
                     nomeFilial = await pagina.DisplayActionSheet("Por favor, Informe a clínica", "Cancelar", null, options);
                     if (nomeFilial == null || nomeFilial.Equals("Cancelar")) return;
 
-                    // Single throws when two branches share the chosen name.
-                    filial = filiais.Single(f => f.nome.Equals(nomeFilial));
+                    // Each option is "id - name", so branches sharing a name stay apart.
+                    filial = filiais.Single(f => $"{f.id} - {f.nome}".Equals(nomeFilial));
                 }
                 else
                 {
-                    filial = filiais.FirstOrDefault();
+                    filial = filiais.FirstOrDefault() ?? throw new Exception("Nenhuma Clínica encontrada.");
                 }
 
                 biometriaFacialFilial = await apiFilial.biometriaFacial(filial.id);
