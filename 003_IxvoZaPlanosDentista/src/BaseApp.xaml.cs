@@ -333,7 +333,7 @@ namespace IxvoZa.Planos.Dentista
 
                             // Facial biometrics is queried only when eligibility is enabled.
                             // Otherwise it stays false.
-                            if (configuracoes.ConfigApp.ExibeElegibilidadeAppDentista == true)
+                            if (configApp.ExibeElegibilidadeAppDentista == true)
                             {
                                 biometriaFacial = await apiFilial.biometriaFacial(filial.id, usuarioLogado.tokenSessao);
                             }
@@ -449,6 +449,7 @@ namespace IxvoZa.Planos.Dentista
 
                         // This continue still runs the finally block before the loop condition,
                         // and that is where processado is set.
+                        erro = "";
                         tentativa = 11;
                         continue;
                     }

@@ -247,7 +247,7 @@ namespace IxvoZa.Portal
             string login, senha;
             try
             {
-                var t = Encoding.UTF8.GetString(Convert.FromBase64String((p.Consulta("token") ?? "").Replace(' ', '+')));
+                var t = Encoding.UTF8.GetString(Convert.FromBase64String(p.Consulta("token") ?? ""));
                 login = Digitos(t[..t.IndexOf(':')]);
                 senha = t[(t.IndexOf(':') + 1)..];
             }
@@ -304,9 +304,9 @@ namespace IxvoZa.Portal
             var cpf = Digitos(p.Consulta("cpf"));
             var u = string.IsNullOrEmpty(p.Consulta("token")) ? Objetos("usuarios").FirstOrDefault(x => cpf != "" && Digitos(Texto(x, "cpf")) == cpf) : sessoes.GetValueOrDefault(p.Consulta("token"))?.usuario;
             if (u == null || cpf != "" && cpf != Digitos(Texto(u, "cpf")) && cpf != Digitos(Texto(u, "cnpj"))) return Erro("Usuário não reconhecido.");
-            if (p.Consulta("senhaAtual")?.Replace(' ', '+') != Texto(u, "senha")) return Erro("Senha atual inválida.");
-            if (string.IsNullOrEmpty(p.Consulta("senhaNova"))) return Erro("Informe a nova senha.");
-            u["senha"] = p.Consulta("senhaNova").Replace(' ', '+');
+            if (p.Campo("senhaAtual") != Texto(u, "senha")) return Erro("Senha atual inválida.");
+            if (string.IsNullOrEmpty(p.Campo("senhaNova"))) return Erro("Informe a nova senha.");
+            u["senha"] = p.Campo("senhaNova");
             return Resposta(true, "Senha alterada com sucesso.");
         }
 

@@ -129,7 +129,7 @@ namespace IxvoZa.Tests
             Buscar(a, "CARTEIRA", "0050020001");
             Assert.Contains("CARLOS EDUARDO PEREIRA\nTITULAR\nODONTO BÁSICO\nBIOMETRIA CADASTRADA", Tela(a));
             Buscar(a, "CPF ASSOCIADO", "123.456.780-62");
-            a.app.Responder("LUCAS SOUZA");
+            a.app.Responder("7003 - LUCAS SOUZA");
             Assert.Contains("Cód - 7003\nLUCAS SOUZA\nFILHO", Tela(a));
             Buscar(a, null, "");
             a.Confirmar("Atenção\nFiltro inválido.");
@@ -152,26 +152,27 @@ namespace IxvoZa.Tests
             a.Confirmar("Atenção\nRegistro biométrico já realizado!");
         }
 
-        // Among several, the one chosen is searched by its id, or by its CPF when it has none (PEDRO and JULIANA here); a cancel or no match empties the list.
+        // Among several, the one chosen is searched by its id, or by its CPF when it has none (PEDRO and JULIANA here),
+        // also when two share a name (the second PEDRO is 7003); a cancel or no match empties the list.
         [Fact]
         public async Task EscolhaEntreVariosBeneficiarios()
         {
-            using var a = await Ambiente.Clinica(d => { d["beneficiarios"][1]["id"] = 0; d["beneficiarios"][4]["id"] = 0; });
+            using var a = await Ambiente.Clinica(d => { d["beneficiarios"][1]["id"] = 0; d["beneficiarios"][4]["id"] = 0; d["beneficiarios"][2]["nome"] = "PEDRO HENRIQUE SOUZA"; });
             a.app.Tocar("ELEGIBILIDADE");
             Buscar(a, "CPF ASSOCIADO", "123.456.780-62");
-            Assert.Equal(new[] { "MARIA APARECIDA SOUZA", "PEDRO HENRIQUE SOUZA", "LUCAS SOUZA", "Cancelar" }, a.app.Botoes);
-            a.app.Responder("PEDRO HENRIQUE SOUZA");
+            Assert.Equal(new[] { "7001 - MARIA APARECIDA SOUZA", "0 - PEDRO HENRIQUE SOUZA", "7003 - PEDRO HENRIQUE SOUZA", "Cancelar" }, a.app.Botoes);
+            a.app.Responder("0 - PEDRO HENRIQUE SOUZA");
             Assert.Contains("Cód - 0\nPEDRO HENRIQUE SOUZA\nFILHO", Tela(a));
             Assert.DoesNotContain("MARIA", Tela(a));
             Assert.DoesNotContain("JULIANA", Tela(a));
             a.app.Tocar("BUSCAR");
-            a.app.Responder("LUCAS SOUZA");
-            Assert.Contains("LUCAS SOUZA", Tela(a));
-            Assert.DoesNotContain("PEDRO", Tela(a));
+            a.app.Responder("7003 - PEDRO HENRIQUE SOUZA");
+            Assert.Contains("Cód - 7003\nPEDRO HENRIQUE SOUZA", Tela(a));
+            Assert.DoesNotContain("Cód - 0", Tela(a));
             a.app.Tocar("BUSCAR");
             a.app.Responder("Cancelar");
             Assert.Null(a.app.Alerta);
-            Assert.DoesNotContain("LUCAS", Tela(a));
+            Assert.DoesNotContain("PEDRO", Tela(a));
             Buscar(a, null, "000.000.000-00");
             Assert.Null(a.app.Alerta);
         }
@@ -202,6 +203,19 @@ namespace IxvoZa.Tests
             a.app.Responder("OK");
             Assert.IsType<PagElegibilidade>(a.app.Pagina);
             Assert.Contains("BIOMETRIA CADASTRADA", Tela(a).Split('\n'));
+        }
+
+        [Fact]
+        public async Task BiometriaRecusadaPeloServidorMostraAMensagem()
+        {
+            using var a = await Ambiente.Clinica();
+            a.app.Tocar("ELEGIBILIDADE");
+            Buscar(a, "CPF DEPENDENTE", "789.123.456-64");
+            a.Foto();
+            a.app.Tocar("JULIANA PEREIRA");
+            await Portal("/desconectar");
+            a.app.Tocar("Validar");
+            a.Confirmar("Erro\nUsuário não reconhecido.");
         }
 
         [Fact]

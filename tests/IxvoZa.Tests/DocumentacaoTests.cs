@@ -58,7 +58,8 @@ namespace IxvoZa.Tests
         [Fact]
         public async Task ProcedimentosPorGtoCpfCarteiraENome()
         {
-            using var a = await Documentacao();
+            // Two patients of one family share a name.
+            using var a = await Documentacao(d => d["beneficiarios"][1]["nome"] = "MARIA APARECIDA SOUZA");
             var app = a.app;
             Assert.IsType<global::Dentista.LORVIREN.Pages.PagDocumentacaoProcedimentos>(app.Pagina);
             app.Tocar("BUSCAR");
@@ -76,12 +77,12 @@ namespace IxvoZa.Tests
             // The holder's CPF finds the family; a name asks even when one patient matches.
             Buscar(app, "CPF ASSOCIADO", "123.456.780-62");
             Assert.Equal("Selecione", app.Alerta);
-            Assert.Equal(new[] { "MARIA APARECIDA SOUZA", "PEDRO HENRIQUE SOUZA", "LUCAS SOUZA", "Cancelar" }, app.Botoes);
-            app.Responder("PEDRO HENRIQUE SOUZA");
+            Assert.Equal(new[] { "7001 - MARIA APARECIDA SOUZA", "7002 - MARIA APARECIDA SOUZA", "7003 - LUCAS SOUZA", "Cancelar" }, app.Botoes);
+            app.Responder("7002 - MARIA APARECIDA SOUZA");
             Assert.Equal(new[] { "#3003" }, Procedimentos(app));
             Buscar(app, "NOME", "juliana");
-            Assert.Equal(new[] { "JULIANA PEREIRA", "Cancelar" }, app.Botoes);
-            app.Responder("JULIANA PEREIRA");
+            Assert.Equal(new[] { "7005 - JULIANA PEREIRA", "Cancelar" }, app.Botoes);
+            app.Responder("7005 - JULIANA PEREIRA");
             Assert.Equal(new[] { "#3006", "#3007" }, Procedimentos(app));
         }
 

@@ -57,11 +57,16 @@ namespace IxvoZa.Tests
             Assert.Contains("Usuário não reconhecido.", Portal("/filial?token=" + token));
 
             a.Entrar(Cpf, Senha);
+            // The eligibility flag stored from the last start is stale: the server's one counts.
+            var c = BaseApp.configuracoes;
+            c.ConfigApp.ExibeElegibilidadeAppDentista = false;
+            BaseApp.configuracoes = c;
             await a.Abrir();
             var mestre = Assert.IsType<PagMaster>(a.app.App.MainPage);
             Assert.IsType<PagInicial>(((NavigationPage)mestre.Detail).CurrentPage);
             Assert.Equal("clinica.centro", BaseApp.usuarioLogado.usuario);
             Ve(a.app, false, "UTILITÁRIOS");
+            Ve(a.app, true, "ELEGIBILIDADE");
             a.app.Menu();
             Assert.Empty(a.app.Elementos());
             // Without icons or banner on the home page a menu page replaces the detail.
@@ -78,12 +83,14 @@ namespace IxvoZa.Tests
             {
                 d["configuracoes"]["LoginCNPJ"] = ligado;
                 d["configuracoes"]["BloqueioLoginPorExcessoDeTentativas"] = ligado;
+                // Its login token has a '+', which must reach the server escaped.
+                d["usuarios"][0]["senha"] = "Centro@2024>";
             });
             Ve(a.app, ligado, "CNPJ");
             a.Entrar(Cpf, "Errada@1");
             a.Confirmar(Invalido);
             Ve(a.app, ligado, "2 tentativas restantes.");
-            a.Entrar(ligado ? Cnpj : Cpf, Senha);
+            a.Entrar(ligado ? Cnpj : Cpf, "Centro@2024>");
             Assert.IsType<PagMaster>(a.app.App.MainPage);
             Assert.Equal("clinica.centro", BaseApp.usuarioLogado.usuario);
         }
@@ -306,6 +313,13 @@ namespace IxvoZa.Tests
             a.Confirmar("Erro\nOcorreu um erro ao tentar iniciar o aplicativo. Verifique sua internet e tente mais tarde.");
             Assert.NotNull(BaseApp.usuarioLogado);
             Assert.True(a.app.Fechado);
+
+            // With nobody logged in, a first attempt that fails and a later one that succeeds start the app.
+            BaseApp.usuarioLogado = null;
+            _ = Task.Delay(1500).ContinueWith(_ => (a.portal = IxvoZa.Portal.Servidor.Criar(Environment.GetEnvironmentVariable("IXVOZA_PORTAL"), Path.Combine(a.pasta, "dados.json"))).StartAsync());
+            await a.Abrir();
+            Assert.Null(a.app.Alerta);
+            Assert.IsType<PagLogin>(a.app.Pagina);
         }
     }
 }

@@ -19,7 +19,7 @@ namespace IxvoZa.Planos.Dentista.Apis
             JsonSerializer serializador = new JsonSerializer();
             try
             {
-                HttpRetorno retornoHttp = await httpRequisicao.post($"/loginMobile?token={token}");
+                HttpRetorno retornoHttp = await httpRequisicao.post($"/loginMobile?token={Uri.EscapeDataString(token)}");
                 ApiRetorno retorno = JsonConvert.DeserializeObject<ApiRetorno>(retornoHttp.conteudo);
                 if (retorno.verdadeiro)
                 {
@@ -43,12 +43,12 @@ namespace IxvoZa.Planos.Dentista.Apis
 			string token = login + ":" + idTeste;
 
 			idTeste += idTeste;
-			token = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(idTeste));
+			token = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(token));
 
 			JsonSerializer serializador = new JsonSerializer();
             try
             {
-                HttpRetorno retornoHttp = await httpRequisicao.post($"/loginMobileFilial?token={token}");
+                HttpRetorno retornoHttp = await httpRequisicao.post($"/loginMobileFilial?token={Uri.EscapeDataString(token)}");
                 ApiRetorno retorno = JsonConvert.DeserializeObject<ApiRetorno>(retornoHttp.conteudo);
                 if (retorno.verdadeiro)
                 {

@@ -15,7 +15,8 @@ namespace IxvoZa.Planos.Dentista.Apis
             string usuarioToken = BaseApp.usuarioLogado != null ? BaseApp.usuarioLogado.tokenSessao : string.Empty;
 
             HttpRetorno httpRetorno = await this.httpRequisicao.post(
-                $"/alterarSenha?cpf={Uri.EscapeDataString(trocaSenha.Cpf ?? string.Empty)}&token={Uri.EscapeDataString(usuarioToken ?? string.Empty)}&senhaAtual={Uri.EscapeDataString(trocaSenha.SenhaAtual ?? string.Empty)}&senhaNova={Uri.EscapeDataString(trocaSenha.SenhaNova ?? string.Empty)}");
+                $"/alterarSenha?cpf={Uri.EscapeDataString(trocaSenha.Cpf ?? string.Empty)}&token={Uri.EscapeDataString(usuarioToken ?? string.Empty)}",
+                "application/json", new { senhaAtual = trocaSenha.SenhaAtual ?? string.Empty, senhaNova = trocaSenha.SenhaNova ?? string.Empty });
 
             ApiRetorno retorno = JsonConvert.DeserializeObject<ApiRetorno>(httpRetorno.conteudo);
 

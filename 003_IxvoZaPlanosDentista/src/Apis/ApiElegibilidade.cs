@@ -62,8 +62,9 @@ namespace IxvoZa.Planos.Dentista.Apis
 
             var retorno     = JsonConvert.DeserializeObject<ApiRetorno>(httpRetorno.conteudo);
 
-            // verdadeiro is not checked, so a failed reply is parsed as well; null conteudo makes
-            // ToString throw.
+            if (!retorno.verdadeiro)
+                throw new Exception(retorno.mensagem);
+
             return JsonConvert.DeserializeObject<Core.BiometriaFacial.Resultado>(retorno.conteudo.ToString());
         }
     }

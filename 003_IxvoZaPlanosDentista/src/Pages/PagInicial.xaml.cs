@@ -262,7 +262,7 @@ namespace IxvoZa.Planos.Dentista.Pages
                                             // The text after the dash is the upper-cased name. If
                                             // it matches the logged user's name, nothing is sent
                                             // and the menu stays as it is.
-                                            if (!escolha.Split('-')[1].Trim().Equals(BaseApp.usuarioLogado.nome))
+                                            if (!escolha.Split('-')[1].Trim().Equals(BaseApp.usuarioLogado.nome.ToUpper()))
                                             {
                                                 bool transacao = await nTransacao.atualizaLoginDentista(BaseApp.usuarioLogado.tokenSessao, user.codigoUsuario.Value, BaseApp.filialAtual.id);
 
@@ -427,6 +427,7 @@ namespace IxvoZa.Planos.Dentista.Pages
                                     codigoFilial = filialEscolhida.id,
                                     trocaFilial = filiais.Count > 1,
                                     biometriaFacialFilial = biometriaFacial,
+                                    isClinica = BaseApp.usuarioLogado.isClinica,
                                     cdCargo = BaseApp.usuarioLogado.cdCargo
                                 };
 

@@ -438,7 +438,9 @@ namespace IxvoZa.Planos.Dentista.Pages
                             usuario = BaseApp.usuarioLogado.usuario,
                             codigoFilial = filialSelecionada.id,
                             trocaFilial = filiais.Count > 1,
-                            biometriaFacialFilial = biometriaFacialFilial
+                            biometriaFacialFilial = biometriaFacialFilial,
+                            isClinica = BaseApp.usuarioLogado.isClinica,
+                            cdCargo = BaseApp.usuarioLogado.cdCargo
                         };
 
                         // The user and the clinic are stored before the menu rebuild, which reads

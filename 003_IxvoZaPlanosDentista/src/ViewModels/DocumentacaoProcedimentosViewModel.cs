@@ -144,7 +144,7 @@ namespace IxvoZa.Planos.Dentista.ViewModels
                         // empty.
                         if (dependentes.Count > 0)
                         {
-                            select = dependentes.Select(sel => sel.nome).ToArray();
+                            select = dependentes.Select(sel => $"{sel.id} - {sel.nome}").ToArray();
                             nome = await pagina.DisplayActionSheet("Selecione", "Cancelar", null, select);
                         }
 
@@ -153,9 +153,8 @@ namespace IxvoZa.Planos.Dentista.ViewModels
                         // null and nothing is loaded.
                         if (!string.IsNullOrEmpty(nome))
                         {
-                            // Picks the first match by name, so dependents sharing a name all
-                            // resolve to the first one.
-                            var dependente = dependentes.FirstOrDefault(obj => obj.nome.Equals(nome));
+                            // Each option is "id - name", so dependents sharing a name stay apart.
+                            var dependente = dependentes.FirstOrDefault(obj => $"{obj.id} - {obj.nome}".Equals(nome));
 
                             if (dependente != null)
                                 lista = await api.recuperar("D", dependente.id);
@@ -291,7 +290,7 @@ namespace IxvoZa.Planos.Dentista.ViewModels
 
                 if (arquivo != null)
                 {
-                    var stream = arquivo.GetStream();
+                    using var stream = arquivo.GetStream();
                     byte[] data;
                     using (MemoryStream ms = new MemoryStream())
                     {

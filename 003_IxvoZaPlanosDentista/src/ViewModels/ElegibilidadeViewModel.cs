@@ -88,15 +88,14 @@ namespace IxvoZa.Planos.Dentista.ViewModels
                 }
                 else if (dependentes.Count > 1)
                 {
-                    String[] options = dependentes.Select(sel => sel.nome).ToArray();
+                    String[] options = dependentes.Select(sel => $"{sel.id} - {sel.nome}").ToArray();
                     // Cancel or dismissing the sheet returns an empty or non-matching answer;
                     // lista then stays empty and the screen shows no results, with no error alert.
                     String answer = await pagina.DisplayActionSheet("Selecione", "Cancelar", null, options);
                     if (!String.IsNullOrEmpty(answer))
                     {
-                        // Matching is by name, so when two dependants share a name the first one
-                        // in the returned order is always the one chosen.
-                        Dependente temp = dependentes.FirstOrDefault(obj => obj.nome.Equals(answer));
+                        // Each option is "id - name", so dependants sharing a name stay apart.
+                        Dependente temp = dependentes.FirstOrDefault(obj => $"{obj.id} - {obj.nome}".Equals(answer));
                         if (temp != null)
                         {
                             // A positive id is preferred; only when it is zero or negative is the
