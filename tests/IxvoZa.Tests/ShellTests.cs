@@ -120,7 +120,7 @@ namespace IxvoZa.Tests
             a.Entrar(Cpf, Senha);
             NoMenu(a.app, "ALTERAR SENHA");
             Assert.IsType<PagTrocarSenha>(a.app.Pagina);
-            // A password whose encrypted form has a '+', which must reach the server escaped once.
+            // A password whose encrypted form has a '+', which must reach the server unchanged.
             var nova = Enumerable.Range(0, 100).Select(i => $"Sorriso@{i}").First(s => Criptografia.EncriptarInterno(s).Contains('+'));
             a.app.Preencher("Senha Atual", Senha);
             a.app.Preencher("Nova Senha", nova);
