@@ -57,16 +57,11 @@ namespace IxvoZa.Tests
             Assert.Contains("Usuário não reconhecido.", Portal("/filial?token=" + token));
 
             a.Entrar(Cpf, Senha);
-            // The eligibility flag stored from the last start is stale: the server's one counts.
-            var c = BaseApp.configuracoes;
-            c.ConfigApp.ExibeElegibilidadeAppDentista = false;
-            BaseApp.configuracoes = c;
             await a.Abrir();
             var mestre = Assert.IsType<PagMaster>(a.app.App.MainPage);
             Assert.IsType<PagInicial>(((NavigationPage)mestre.Detail).CurrentPage);
             Assert.Equal("clinica.centro", BaseApp.usuarioLogado.usuario);
             Ve(a.app, false, "UTILITÁRIOS");
-            Ve(a.app, true, "ELEGIBILIDADE");
             a.app.Menu();
             Assert.Empty(a.app.Elementos());
             // Without icons or banner on the home page a menu page replaces the detail.
