@@ -42,7 +42,6 @@ namespace IxvoZa.Planos.Dentista.Apis
 			string idTeste = DependencyService.Get<IDispositivo>().id;
 			string token = login + ":" + idTeste;
 
-			idTeste += idTeste;
 			token = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(token));
 
 			JsonSerializer serializador = new JsonSerializer();
