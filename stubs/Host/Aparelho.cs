@@ -17,6 +17,7 @@ namespace IxvoZa.Host
 {
     public class Aparelho : IDisposable
     {
+        // HTTP calls open: requests waiting for their headers and connections still reading a reply's body.
         static int http;
         // When the last reply ended, and whether the UI thread was then blocked waiting for it (postV2, start-up): its continuation posts nothing.
         static long fimHttp;
@@ -24,13 +25,14 @@ namespace IxvoZa.Host
         static LacoUI atual;
         static readonly MeterListener ouvinte = new MeterListener
         {
-            InstrumentPublished = (i, o) => { if (i.Meter.Name == "System.Net.Http" && i.Name == "http.client.active_requests") o.EnableMeasurementEvents(i); }
+            InstrumentPublished = (i, o) => { if (i.Meter.Name == "System.Net.Http" && (i.Name == "http.client.active_requests" || i.Name == "http.client.open_connections")) o.EnableMeasurementEvents(i); }
         };
 
         static Aparelho()
         {
             ouvinte.SetMeasurementEventCallback<long>((i, v, t, s) =>
             {
+                if (i.Name == "http.client.open_connections" && !t.ToArray().Contains(new KeyValuePair<string, object>("http.connection.state", "active"))) return;
                 Interlocked.Add(ref http, (int)v);
                 if (v < 0) { bloqueado = atual?.Bloqueado == true; Volatile.Write(ref fimHttp, Stopwatch.GetTimestamp()); }
             });
