@@ -23,7 +23,7 @@ namespace Dentista.LORVIREN.Pages
             documentacaoArquivosViewModel = new DocumentacaoArquivosViewModel();
             documentacaoArquivosViewModel.pagina = this;
             documentacaoArquivosViewModel.Documentacao = documentacao;
-            ((MenuItem)this.ToolbarItems[0]).Command = documentacaoArquivosViewModel.Incluir;
+            this.ToolbarItems[0].Command = documentacaoArquivosViewModel.Incluir;
             documentacaoArquivosViewModel.OnCarregarItens();
             BindingContext = documentacaoArquivosViewModel;
         }

@@ -20,8 +20,8 @@ namespace IxvoZa.Planos.Dentista.Pages
             chamadoViewModel = (ChamadoViewModel)BindingContext;
 
             //Comandos Toolbaritens
-            ((MenuItem)ToolbarItems[0]).Command = chamadoViewModel.VisualizarArquivos;
-            ((MenuItem)ToolbarItems[1]).Command = chamadoViewModel.IncluirInteracao;
+            ToolbarItems[0].Command = chamadoViewModel.VisualizarArquivos;
+            ToolbarItems[1].Command = chamadoViewModel.IncluirInteracao;
 
             //Seta os valores no viewmodel.
             chamadoViewModel.pagina = this;

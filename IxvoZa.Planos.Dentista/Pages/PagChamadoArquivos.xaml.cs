@@ -17,7 +17,7 @@ namespace IxvoZa.Planos.Dentista.Pages
             chamadoArquivosViewModel = (ChamadoArquivosViewModel)BindingContext;
             chamadoArquivosViewModel.pagina = this;
             chamadoArquivosViewModel.Chamado = chamado;
-            ((MenuItem)ToolbarItems[0]).Command = chamadoArquivosViewModel.Incluir;
+            ToolbarItems[0].Command = chamadoArquivosViewModel.Incluir;
         }
     }
 }

@@ -18,8 +18,8 @@ namespace IxvoZa.Planos.Dentista.Pages
             // This works only after InitializeComponent, which creates the view model from XAML.
             // Toolbar indexes follow XAML order: Filtro, then Novo.
             chamadosViewModel = (ChamadosViewModel)BindingContext;
-            ((MenuItem)ToolbarItems[0]).Command = chamadosViewModel.FiltrarChamados;
-            ((MenuItem)ToolbarItems[1]).Command = chamadosViewModel.CriarChamado;
+            ToolbarItems[0].Command = chamadosViewModel.FiltrarChamados;
+            ToolbarItems[1].Command = chamadosViewModel.CriarChamado;
             chamadosViewModel.pagina = this;
         }
 

@@ -24,7 +24,7 @@ namespace IxvoZa.Planos.Dentista.Pages
 
             documentacaoArquivosViewModel.pagina = this;
             documentacaoArquivosViewModel.Documentacao = documentacao;
-            ((MenuItem)ToolbarItems[0]).Command = documentacaoArquivosViewModel.Incluir;
+            ToolbarItems[0].Command = documentacaoArquivosViewModel.Incluir;
 
             // Page and record must be set before this first load.
             documentacaoArquivosViewModel.OnCarregarItens();

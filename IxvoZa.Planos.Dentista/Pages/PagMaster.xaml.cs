@@ -371,7 +371,7 @@ namespace IxvoZa.Planos.Dentista.Pages
                                                 // so that the rebuilt user below carries the chosen
                                                 // dentist.
                                                 user.nome = loginDentista.Where(y => y.cdFuncionario == codigoUsuario).Select(y => y.nmEmpregado).FirstOrDefault();
-                                                user.codigoUsuario = (int?)codigoUsuario;
+                                                user.codigoUsuario = codigoUsuario;
 
                                                 // The role comes from the registration list rather
                                                 // than a new lookup; 0 leaves the menu unchanged.
