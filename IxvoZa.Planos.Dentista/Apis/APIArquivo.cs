@@ -23,7 +23,6 @@ namespace IxvoZa.Planos.Dentista.Apis
 
 				if (retorno.verdadeiro)
 				{
-					JsonSerializer serializador = new JsonSerializer();
 					arquivos = JsonConvert.DeserializeObject<List<Arquivo>>(retorno.conteudo.ToString());
 				}
 				return arquivos;

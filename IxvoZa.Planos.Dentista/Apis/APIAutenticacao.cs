@@ -16,7 +16,6 @@ namespace IxvoZa.Planos.Dentista.Apis
         public async Task<Usuario> autenticarUsuario(string login, string senha)
         {
             string token = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(login + ":" + senha));
-            JsonSerializer serializador = new JsonSerializer();
             try
             {
                 HttpRetorno retornoHttp = await httpRequisicao.post($"/loginMobile?token={Uri.EscapeDataString(token)}");
@@ -44,7 +43,6 @@ namespace IxvoZa.Planos.Dentista.Apis
 
 			token = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(token));
 
-			JsonSerializer serializador = new JsonSerializer();
             try
             {
                 HttpRetorno retornoHttp = await httpRequisicao.post($"/loginMobileFilial?token={Uri.EscapeDataString(token)}");

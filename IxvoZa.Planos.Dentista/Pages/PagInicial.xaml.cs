@@ -199,9 +199,7 @@ namespace IxvoZa.Planos.Dentista.Pages
                         {
                             try
                             {
-                                LoginClinica clinica = new LoginClinica();
                                 var nTransacao = new APIAutenticacao();
-                                ApiFilial apiFilial = new ApiFilial();
 
                                 if (BaseApp.listaFuncionarios.Count > 1)
                                 {
@@ -234,7 +232,6 @@ namespace IxvoZa.Planos.Dentista.Pages
                                                                     .Select(x => x.codigoUsuario)
                                                                     .FirstOrDefault();
 
-                                        Usuario user = usuario;
                                         Usuario logado = BaseApp.usuarioLogado;
 
                                         if (BaseApp.usuarioLogado.isClinica)
@@ -242,12 +239,12 @@ namespace IxvoZa.Planos.Dentista.Pages
                                             // A false result is turned into an exception so the
                                             // catch below shows its message and the session is
                                             // left untouched.
-                                            bool transacao = await nTransacao.atualizaLoginClinica(BaseApp.usuarioLogado.tokenSessao, user.codigoUsuario.Value);
+                                            bool transacao = await nTransacao.atualizaLoginClinica(BaseApp.usuarioLogado.tokenSessao, usuario.codigoUsuario.Value);
 
                                             if (!transacao) throw new Exception("Falha na transissão de dados, tente novamente e alguns instantes!");
 
-                                            logado.codigoUsuario = user.codigoUsuario;
-                                            logado.nome = user.nome;
+                                            logado.codigoUsuario = usuario.codigoUsuario;
+                                            logado.nome = usuario.nome;
                                             BaseApp.usuarioLogado = logado;
 
                                             // The alert is not awaited, so the main page is
@@ -264,12 +261,12 @@ namespace IxvoZa.Planos.Dentista.Pages
                                             // and the menu stays as it is.
                                             if (!escolha.Split('-')[1].Trim().Equals(BaseApp.usuarioLogado.nome.ToUpper()))
                                             {
-                                                bool transacao = await nTransacao.atualizaLoginDentista(BaseApp.usuarioLogado.tokenSessao, user.codigoUsuario.Value, BaseApp.filialAtual.id);
+                                                bool transacao = await nTransacao.atualizaLoginDentista(BaseApp.usuarioLogado.tokenSessao, usuario.codigoUsuario.Value, BaseApp.filialAtual.id);
 
                                                 if (transacao)
                                                 {
-                                                    logado.nome = user.nome;
-                                                    logado.codigoUsuario = user.codigoUsuario;
+                                                    logado.nome = usuario.nome;
+                                                    logado.codigoUsuario = usuario.codigoUsuario;
                                                     BaseApp.usuarioLogado = logado;
 
                                                     _ = DisplayAlert("Sucesso", "Dentista alterado com sucesso", "OK");
@@ -294,7 +291,6 @@ namespace IxvoZa.Planos.Dentista.Pages
                                 ApiFilial apiFilial = new ApiFilial();
                                 var filiais = await apiFilial.filialsUsuarioLogado("");
                                 Filial filialEscolhida = new Filial();
-                                Usuario usuario = new Usuario();
                                 bool transacao = false;
                                 var apiEmpresa = new APIDentista();
                                 Usuario userLogado = BaseApp.usuarioLogado;
@@ -337,7 +333,6 @@ namespace IxvoZa.Planos.Dentista.Pages
                                             if (loginDentistaClinica != null && loginDentistaClinica.Count > 0)
                                             {
                                                 var cdFunc = new { codigoUsuario = 0 };
-                                                List<Usuario> funcionarios = new List<Usuario>();
 
                                                 // With several registrations for the chosen branch
                                                 // the user picks one. With a single registration it

@@ -164,9 +164,7 @@ namespace IxvoZa.Planos.Dentista.Pages
                 {
                     try
                     {
-                        LoginClinica model = new LoginClinica();
                         APIAutenticacao api = new APIAutenticacao();
-                        ApiFilial apiFilial = new ApiFilial();
 
                         // With one employee or none there is nothing to choose, and the branch
                         // only clears the selection.
@@ -315,8 +313,6 @@ namespace IxvoZa.Planos.Dentista.Pages
                                     if (BaseApp.configuracoes.MultiplosCadastrosAppDentista)
                                     {
                                         List<LoginDentistaClinica> loginDentista = await apiDentista.BuscaCadastrosDentista(BaseApp.usuarioLogado.tokenSessao, codigoFilial, false);
-
-                                        List<Usuario> lstUsuarios = new List<Usuario>();
 
                                         if (loginDentista != null && loginDentista.Count > 0)
                                         {

@@ -87,9 +87,6 @@ namespace IxvoZa.Planos.Dentista.ViewModels {
 
                 if (foto != null)
                 {
-                    // Only the rotated stream below is used to build the image bytes.
-                    using var stream = foto.GetStream();
-
                     byte[] resultadoBytes;
 
                     using (var rotacionada = foto.GetStreamWithImageRotatedForExternalStorage())

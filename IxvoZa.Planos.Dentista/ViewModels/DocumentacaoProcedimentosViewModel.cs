@@ -225,8 +225,6 @@ namespace IxvoZa.Planos.Dentista.ViewModels
                 var arquivoCaminho = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), $"{Itens[0].gto}.pdf");
                 var arquivoBytes = await api.baixarGTO(itens[0].dependenteId.ToString(), itens[0].dentistaId.ToString(), Itens[0].gto);
 
-                var arquivoBase64 = Convert.ToBase64String(arquivoBytes);
-               
                 // The file must exist before Launcher opens it, so this write comes first.
                 File.WriteAllBytes(arquivoCaminho, arquivoBytes);
 

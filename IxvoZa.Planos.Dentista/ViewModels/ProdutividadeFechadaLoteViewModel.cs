@@ -135,8 +135,6 @@ namespace IxvoZa.Planos.Dentista.ViewModels
             {
                 this.ExibirCaixaProcessamento();
 
-                var api = new APIDocumentacao();
-
                 await CrossMedia.Current.Initialize();
 
                 MediaFile arquivo = null;
@@ -192,7 +190,7 @@ namespace IxvoZa.Planos.Dentista.ViewModels
                     //BASE64 STRING
                     var base64 = System.Convert.ToBase64String(buffer);
 
-                    var api2 = new APIProdutividade();
+                    var api = new APIProdutividade();
 
                     // Takes the name after the last '/'; a name without a dot makes LastIndexOf
                     // return -1 and the Substring calls throw.
@@ -205,7 +203,7 @@ namespace IxvoZa.Planos.Dentista.ViewModels
                     var mensagem = "";
                     // Without a closed batch, lote is 0 and the financial batch comes from
                     // ProdutividadeFinanceiro, or 0 if that is also missing.
-                    var retorno = await api2.anexarNotaFiscal(this.produtividadeFechada != null ? this.produtividadeFechada.lote : 0, 
+                    var retorno = await api.anexarNotaFiscal(this.produtividadeFechada != null ? this.produtividadeFechada.lote : 0, 
                         this.produtividadeFechada != null ? this.produtividadeFechada.loteFinanceiro : this.produtividadeFinanceiro != null ? this.produtividadeFinanceiro.loteFinanceiro : 0, 
                         BaseApp.filialAtual.id, 
                         fileUploadName, extensao, base64);
@@ -234,7 +232,7 @@ namespace IxvoZa.Planos.Dentista.ViewModels
 
                     var base64pdf = System.Convert.ToBase64String(buffer);
 
-                    var api2 = new APIProdutividade();
+                    var api = new APIProdutividade();
 
                     var fileName = result.FileName;
                     // Same split as for photos: "nota.pdf" gives "nota" and ".pdf".
@@ -242,7 +240,7 @@ namespace IxvoZa.Planos.Dentista.ViewModels
                     var extensao = fileName.Substring(fileName.LastIndexOf('.'));
 
                     var mensagem = "";
-                    var retorno = await api2.anexarNotaFiscal(this.produtividadeFechada != null ? this.produtividadeFechada.lote : 0, 
+                    var retorno = await api.anexarNotaFiscal(this.produtividadeFechada != null ? this.produtividadeFechada.lote : 0, 
                         this.produtividadeFechada != null ? this.produtividadeFechada.loteFinanceiro : this.produtividadeFinanceiro != null ? this.produtividadeFinanceiro.loteFinanceiro : 0, 
                         BaseApp.filialAtual.id, 
                         fileUploadName, extensao, base64pdf);

@@ -90,8 +90,6 @@ namespace IxvoZa.Planos.Dentista.ViewModels
                 this.ExibirCaixaProcessamento();
                 byte[] arrayBytes = null;
 
-                APIDocumentacao apiDocumentacao = new APIDocumentacao();
-
                 // The media plugin must be initialized before TakePhotoAsync or PickPhotoAsync is
                 // called.
                 await CrossMedia.Current.Initialize();

@@ -36,7 +36,6 @@ namespace IxvoZa.Planos.Dentista.ViewModels
                 //Alteração para retornar as filials do dentista, caso tenha mais que uma ativará o enable do botão para troca de clinica e abrirá um actionsheet com as clinicas
                 List<Filial> filiais = await apiFilial.filialsUsuarioLogado();
                 Filial filial = new Filial();
-                Usuario usuario = new Usuario();
                 bool biometriaFacialFilial = false;
 
                 // The sheet only appears with more than one branch. With exactly one it is used
