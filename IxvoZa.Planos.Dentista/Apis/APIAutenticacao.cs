@@ -38,8 +38,8 @@ namespace IxvoZa.Planos.Dentista.Apis
         }
         public async Task<UsuarioClinica> autenticarClinica(string login, string senha)
         {
-			string idTeste = DependencyService.Get<IDispositivo>().id;
-			string token = login + ":" + idTeste;
+			string deviceId = DependencyService.Get<IDispositivo>().id;
+			string token = login + ":" + deviceId;
 
 			token = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(token));
 
@@ -72,8 +72,8 @@ namespace IxvoZa.Planos.Dentista.Apis
             try
             {
 				// devicetypeid: 1 = iOS, 2 = other; platformid: 1 = tablet, 2 = other
-				string desviceId = DependencyService.Get<IDispositivo>().id;
-                HttpRetorno retornoHttp = await httpRequisicao.post($"/atualizaLoginClinica?token={tokenSessao}&idDentista={idDentista}&deviceid={desviceId}&devicetypeid={(DeviceInfo.Platform == DevicePlatform.iOS? 1 : 2)}&platformid={(DeviceInfo.Idiom == DeviceIdiom.Tablet ? 1 : 2)}");
+				string deviceId = DependencyService.Get<IDispositivo>().id;
+                HttpRetorno retornoHttp = await httpRequisicao.post($"/atualizaLoginClinica?token={tokenSessao}&idDentista={idDentista}&deviceid={deviceId}&devicetypeid={(DeviceInfo.Platform == DevicePlatform.iOS? 1 : 2)}&platformid={(DeviceInfo.Idiom == DeviceIdiom.Tablet ? 1 : 2)}");
                 ApiRetorno retorno = JsonConvert.DeserializeObject<ApiRetorno>(retornoHttp.conteudo);
                 if (retorno.verdadeiro)
                 {
@@ -96,9 +96,9 @@ namespace IxvoZa.Planos.Dentista.Apis
         {
             try
             {				
-				string desviceId = DependencyService.Get<IDispositivo>().id;
+				string deviceId = DependencyService.Get<IDispositivo>().id;
                 // devicetypeid: 1 = iOS, 2 = other; platformid: 1 = tablet, 2 = other
-                HttpRetorno retornoHttp = await httpRequisicao.post($"/atualizaLoginDentista?token={tokenSessao}&idDentista={idDentista}&idFilial={idFilial}&deviceid={desviceId}&devicetypeid={(DeviceInfo.Platform == DevicePlatform.iOS? 1 : 2)}&platformid={(DeviceInfo.Idiom == DeviceIdiom.Tablet ? 1 : 2)}");
+                HttpRetorno retornoHttp = await httpRequisicao.post($"/atualizaLoginDentista?token={tokenSessao}&idDentista={idDentista}&idFilial={idFilial}&deviceid={deviceId}&devicetypeid={(DeviceInfo.Platform == DevicePlatform.iOS? 1 : 2)}&platformid={(DeviceInfo.Idiom == DeviceIdiom.Tablet ? 1 : 2)}");
                 ApiRetorno retorno = JsonConvert.DeserializeObject<ApiRetorno>(retornoHttp.conteudo);
                 if (retorno.verdadeiro)
                 {

@@ -32,7 +32,7 @@ namespace IxvoZa.Planos.Dentista.Apis
         /// Lists the registrations of a dentist for one branch using the token passed in, not the
         /// logged-in user's.
         /// </summary>
-        public async Task<List<LoginDentistaClinica>> BuscaCadastrosDentista(string tokenSessao, int idFilial, bool tipoRetorno2 = false)
+        public async Task<List<LoginDentistaClinica>> BuscaCadastrosDentista(string tokenSessao, int idFilial, bool retornarNulo = false)
         {
             try
             {
@@ -44,7 +44,7 @@ namespace IxvoZa.Planos.Dentista.Apis
                     var cadastros = JsonConvert.DeserializeObject<List<LoginDentistaClinica>>(retorno.conteudo.ToString());
                     return cadastros;
                 }
-                else if (tipoRetorno2)
+                else if (retornarNulo)
                     return null;
                 else
                     throw new Exception(retorno.mensagem);

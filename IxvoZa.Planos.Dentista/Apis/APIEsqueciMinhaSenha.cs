@@ -14,9 +14,9 @@ namespace IxvoZa.Planos.Dentista.Apis
         /// <summary>
         /// Passes the argument as id and returns the server's message and title on success.
         /// </summary>
-        public async Task<EsqueciMinhaSenha> EsqueciSenha(string avaliacaoConsulta)
+        public async Task<EsqueciMinhaSenha> EsqueciSenha(string cpf)
         {
-            var httpRetorno = await httpRequisicao.post($"/esqueciMinhaSenha?id={ Uri.EscapeDataString(avaliacaoConsulta) }");
+            var httpRetorno = await httpRequisicao.post($"/esqueciMinhaSenha?id={ Uri.EscapeDataString(cpf) }");
             var retorno = JsonConvert.DeserializeObject<ApiRetorno>(httpRetorno.conteudo);
 
             if (retorno.verdadeiro)

@@ -21,35 +21,35 @@ namespace IxvoZa.Planos.Dentista.Apis
         public async Task<List<DadosCliente>> recuperaDadosCliente(string tipo, string valor )
         {
             var httpRetorno = await this.httpRequisicao.post($"/elegibilidadeBenef?token={BaseApp.usuarioLogado.tokenSessao}&tipo={tipo}&valor={valor}");
-            var retornoA     = JsonConvert.DeserializeObject<ApiRetorno>(httpRetorno.conteudo);
+            var retornoBeneficiarios = JsonConvert.DeserializeObject<ApiRetorno>(httpRetorno.conteudo);
 
-            if (retornoA.verdadeiro)
+            if (retornoBeneficiarios.verdadeiro)
             {
 
                 // This request is only sent after the first one succeeds, so a failure there skips
                 // it.
                 httpRetorno = await this.httpRequisicao.post($"/elegibilidadedependente?token={BaseApp.usuarioLogado.tokenSessao}&tipo={tipo}&valor={valor}");
-                var retornoB = JsonConvert.DeserializeObject<ApiRetorno>(httpRetorno.conteudo);
+                var retornoDependentes = JsonConvert.DeserializeObject<ApiRetorno>(httpRetorno.conteudo);
 
-                if (retornoB.verdadeiro)
+                if (retornoDependentes.verdadeiro)
                 {
-                    var listaA = new List<DadosCliente>();
-                    var listaB = new List<DadosCliente>();
+                    var beneficiarios = new List<DadosCliente>();
+                    var dependentes = new List<DadosCliente>();
 
-                    foreach (var itemRetorno in retornoA.conteudo as Newtonsoft.Json.Linq.JArray)
-                        listaA.Add(itemRetorno.ToObject<DadosCliente>());
+                    foreach (var itemRetorno in retornoBeneficiarios.conteudo as Newtonsoft.Json.Linq.JArray)
+                        beneficiarios.Add(itemRetorno.ToObject<DadosCliente>());
 
-                    foreach (var itemRetorno in retornoB.conteudo as Newtonsoft.Json.Linq.JArray)
-                        listaB.Add(itemRetorno.ToObject<DadosCliente>());
+                    foreach (var itemRetorno in retornoDependentes.conteudo as Newtonsoft.Json.Linq.JArray)
+                        dependentes.Add(itemRetorno.ToObject<DadosCliente>());
 
-                    listaA.AddRange(listaB);
-                    return listaA;
+                    beneficiarios.AddRange(dependentes);
+                    return beneficiarios;
                 }
                 else
-                    throw new Exception(retornoB.mensagem);
+                    throw new Exception(retornoDependentes.mensagem);
             }
             else
-                throw new Exception(retornoA.mensagem);   
+                throw new Exception(retornoBeneficiarios.mensagem);   
         }
 
         /// <summary>

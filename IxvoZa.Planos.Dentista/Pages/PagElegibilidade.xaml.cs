@@ -30,15 +30,15 @@ namespace IxvoZa.Planos.Dentista.Pages
             {
                 try
                 {
-                    DadosCliente v_cliente = (DadosCliente)e.SelectedItem;
+                    DadosCliente dadosCliente = (DadosCliente)e.SelectedItem;
 
-                    if (v_cliente.eleBiometria.HasValue ? v_cliente.eleBiometria.Value : false)
+                    if (dadosCliente.eleBiometria.HasValue ? dadosCliente.eleBiometria.Value : false)
                     {
                         await DisplayAlert("Atenção", "Registro biométrico já realizado!", "OK");
                         return;
                     }
 
-                    PagConsultaBiometriaFacial pagina = new PagConsultaBiometriaFacial(v_cliente);
+                    PagConsultaBiometriaFacial pagina = new PagConsultaBiometriaFacial(dadosCliente);
 
                     pagina.validarHandler += ((object o, EventArgs args) => { this.elegibilidadeViewModel.OnPesquisar(); });
 
@@ -57,9 +57,9 @@ namespace IxvoZa.Planos.Dentista.Pages
 
         private void pkrDocumentacoes_SelectedIndexChanged(object sender, EventArgs e)
         {
-            Picker v_pkr = (Picker)sender;
+            Picker picker = (Picker)sender;
 
-            elegibilidadeViewModel.PesquisaTipo = v_pkr.SelectedItem.ToString();
+            elegibilidadeViewModel.PesquisaTipo = picker.SelectedItem.ToString();
         }
     }
 }

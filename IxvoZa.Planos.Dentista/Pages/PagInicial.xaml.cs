@@ -199,7 +199,7 @@ namespace IxvoZa.Planos.Dentista.Pages
                         {
                             try
                             {
-                                var nTransacao = new APIAutenticacao();
+                                var apiAutenticacao = new APIAutenticacao();
 
                                 if (BaseApp.listaFuncionarios.Count > 1)
                                 {
@@ -239,7 +239,7 @@ namespace IxvoZa.Planos.Dentista.Pages
                                             // A false result is turned into an exception so the
                                             // catch below shows its message and the session is
                                             // left untouched.
-                                            bool transacao = await nTransacao.atualizaLoginClinica(BaseApp.usuarioLogado.tokenSessao, usuario.codigoUsuario.Value);
+                                            bool transacao = await apiAutenticacao.atualizaLoginClinica(BaseApp.usuarioLogado.tokenSessao, usuario.codigoUsuario.Value);
 
                                             if (!transacao) throw new Exception("Falha na transissão de dados, tente novamente e alguns instantes!");
 
@@ -261,7 +261,7 @@ namespace IxvoZa.Planos.Dentista.Pages
                                             // and the menu stays as it is.
                                             if (!escolha.Split('-')[1].Trim().Equals(BaseApp.usuarioLogado.nome.ToUpper()))
                                             {
-                                                bool transacao = await nTransacao.atualizaLoginDentista(BaseApp.usuarioLogado.tokenSessao, usuario.codigoUsuario.Value, BaseApp.filialAtual.id);
+                                                bool transacao = await apiAutenticacao.atualizaLoginDentista(BaseApp.usuarioLogado.tokenSessao, usuario.codigoUsuario.Value, BaseApp.filialAtual.id);
 
                                                 if (transacao)
                                                 {
@@ -292,7 +292,7 @@ namespace IxvoZa.Planos.Dentista.Pages
                                 var filiais = await apiFilial.filialsUsuarioLogado("");
                                 Filial filialEscolhida = new Filial();
                                 bool transacao = false;
-                                var apiEmpresa = new APIDentista();
+                                var apiDentista = new APIDentista();
                                 Usuario userLogado = BaseApp.usuarioLogado;
 
                                 if (filiais.Count() > 1)
@@ -329,7 +329,7 @@ namespace IxvoZa.Planos.Dentista.Pages
 
                                         if (BaseApp.configuracoes.MultiplosCadastrosAppDentista)
                                         {
-                                            List<LoginDentistaClinica> loginDentistaClinica = await apiEmpresa.BuscaCadastrosDentista(BaseApp.usuarioLogado.tokenSessao, cdFilial.codigoFilial,false);
+                                            List<LoginDentistaClinica> loginDentistaClinica = await apiDentista.BuscaCadastrosDentista(BaseApp.usuarioLogado.tokenSessao, cdFilial.codigoFilial,false);
                                             if (loginDentistaClinica != null && loginDentistaClinica.Count > 0)
                                             {
                                                 var cdFunc = new { codigoUsuario = 0 };
@@ -367,8 +367,8 @@ namespace IxvoZa.Planos.Dentista.Pages
                                                     cdFunc = new { codigoUsuario = loginDentistaClinica[0].cdFuncionario };
                                                 }
 
-                                                APIAutenticacao apiTransacao = new APIAutenticacao();
-                                                transacao = await apiTransacao.atualizaLoginDentista(BaseApp.usuarioLogado.tokenSessao, cdFunc.codigoUsuario, cdFilial.codigoFilial);
+                                                APIAutenticacao apiAutenticacao = new APIAutenticacao();
+                                                transacao = await apiAutenticacao.atualizaLoginDentista(BaseApp.usuarioLogado.tokenSessao, cdFunc.codigoUsuario, cdFilial.codigoFilial);
 
                                                 // The name and code are updated only when the server
                                                 // accepts the switch. The branch below is applied

@@ -188,28 +188,28 @@ namespace IxvoZa.Planos.Dentista.Pages
                             {
                                 // For "12 - JOAO" this gives "12"; Cancel has no hyphen and gives
                                 // the whole text, which the next check handles.
-                                string codigoDentita = confirmado.Split('-')[0].Trim();
+                                string codigoDentista = confirmado.Split('-')[0].Trim();
 
                                 // Cancel and choosing the dentist already logged in both leave
                                 // without calling the server.
-                                if (confirmado.Equals("Cancelar") || codigoDentita.Equals(BaseApp.usuarioLogado.codigoUsuario.ToString()))
+                                if (confirmado.Equals("Cancelar") || codigoDentista.Equals(BaseApp.usuarioLogado.codigoUsuario.ToString()))
                                 {
                                     return;
                                 }
 
-                                Usuario usuario = new Usuario { nome = funcionarios.Where(y => y.codigoUsuario.ToString().Equals(codigoDentita)).Select(x => x.nome).FirstOrDefault() };
-                                usuario.codigoUsuario = (int)funcionarios.Where(y => y.codigoUsuario.ToString().Equals(codigoDentita)).Select(x => x.codigoUsuario).FirstOrDefault();
-                                bool buscaDentista = false;
+                                Usuario usuario = new Usuario { nome = funcionarios.Where(y => y.codigoUsuario.ToString().Equals(codigoDentista)).Select(x => x.nome).FirstOrDefault() };
+                                usuario.codigoUsuario = (int)funcionarios.Where(y => y.codigoUsuario.ToString().Equals(codigoDentista)).Select(x => x.codigoUsuario).FirstOrDefault();
+                                bool loginAtualizado = false;
 
                                 // A clinic login switches with the session token only; a dentist
                                 // login also sends the current clinic id.
                                 if (BaseApp.usuarioLogado.isClinica)
                                 {
-                                    buscaDentista = await api.atualizaLoginClinica(BaseApp.usuarioLogado.tokenSessao, (int)usuario.codigoUsuario);
+                                    loginAtualizado = await api.atualizaLoginClinica(BaseApp.usuarioLogado.tokenSessao, (int)usuario.codigoUsuario);
                                 }
                                 else if (!confirmado.Split('-')[1].Trim().Equals(BaseApp.usuarioLogado.nome))
                                 {
-                                    buscaDentista = await api.atualizaLoginDentista(BaseApp.usuarioLogado.tokenSessao, (int)usuario.codigoUsuario, BaseApp.filialAtual.id);
+                                    loginAtualizado = await api.atualizaLoginDentista(BaseApp.usuarioLogado.tokenSessao, (int)usuario.codigoUsuario, BaseApp.filialAtual.id);
                                 }
                                 else
                                 {
@@ -218,7 +218,7 @@ namespace IxvoZa.Planos.Dentista.Pages
 
                                 // The session and the label change only after the server accepts
                                 // the switch; a refusal is reported through the catch below.
-                                if (buscaDentista)
+                                if (loginAtualizado)
                                 {
                                     menuPage.usuarioLogado.Text = usuario.nome;
                                     Usuario u = BaseApp.usuarioLogado;
@@ -277,26 +277,26 @@ namespace IxvoZa.Planos.Dentista.Pages
                         // used directly.
                         if (filiais.Count > 1)
                         {
-                            var filds = new List<Filial>();
+                            var filiaisSelecionar = new List<Filial>();
 
                             // Clinics are deduplicated by id so each appears once in the sheet,
                             // keeping the first occurrence.
                             for (int y = 0; y < filiais.Count; y++)
                             {
-                                var fAdded = filds.Exists(x => x.id == filiais[y].id);
+                                var filialIncluida = filiaisSelecionar.Exists(x => x.id == filiais[y].id);
 
-                                if (!fAdded)
+                                if (!filialIncluida)
                                 {
-                                    filds.Add(filiais[y]);
+                                    filiaisSelecionar.Add(filiais[y]);
                                 }
 
                             }
 
 
-                            string[] arr = filds.OrderBy(y => y.nome).Select(x => string.Format("{0} - {1}", x.id, x.nome.ToUpper())).ToArray();
+                            string[] arr = filiaisSelecionar.OrderBy(y => y.nome).Select(x => string.Format("{0} - {1}", x.id, x.nome.ToUpper())).ToArray();
                             string confirmado = await DisplayActionSheet("Por favor, Informe a clínica", "Cancelar", null, arr);
 
-                            bool strLoginDentista = false;
+                            bool loginAtualizado = false;
                             int codigoFilial;
 
                             if (!string.IsNullOrEmpty(confirmado))
@@ -320,21 +320,21 @@ namespace IxvoZa.Planos.Dentista.Pages
 
                                             if (loginDentista.Count > 1)
                                             {
-                                                string dentista2 = "";
+                                                string dentistaEscolhido = "";
 
                                                 arr = loginDentista.Select(x => string.Format("{0} - {1}", x.cdFuncionario, x.nmEmpregado.ToUpper())).ToArray();
 
-                                                while (string.IsNullOrEmpty(dentista2))
+                                                while (string.IsNullOrEmpty(dentistaEscolhido))
                                                 {
-                                                    dentista2 = await DisplayActionSheet("Por favor, Informe o dentista", "Cancelar", null, arr);
+                                                    dentistaEscolhido = await DisplayActionSheet("Por favor, Informe o dentista", "Cancelar", null, arr);
                                                 }
 
-                                                if (dentista2.Equals("Cancelar"))
+                                                if (dentistaEscolhido.Equals("Cancelar"))
                                                 {
                                                     return;
                                                 }
 
-                                                codigoUsuario = int.Parse(dentista2.Split('-')[0].Trim());
+                                                codigoUsuario = int.Parse(dentistaEscolhido.Split('-')[0].Trim());
 
                                                 // Picking the current clinic and the current dentist
                                                 // changes nothing, so it leaves without any server
@@ -359,9 +359,9 @@ namespace IxvoZa.Planos.Dentista.Pages
                                             }
 
                                             APIAutenticacao api = new APIAutenticacao();
-                                            strLoginDentista = await api.atualizaLoginDentista(BaseApp.usuarioLogado.tokenSessao, codigoUsuario, codigoFilial);
+                                            loginAtualizado = await api.atualizaLoginDentista(BaseApp.usuarioLogado.tokenSessao, codigoUsuario, codigoFilial);
 
-                                            if (strLoginDentista)
+                                            if (loginAtualizado)
                                             {
                                                 // Name and code are taken from the registration list
                                                 // so that the rebuilt user below carries the chosen

@@ -177,8 +177,8 @@ namespace IxvoZa.Planos.Dentista.ViewModels
 
                     // The batch comes from the loaded ProdutividadeFinanceiro, but the branch
                     // comes from BaseApp.filialAtual rather than Clinica.
-                    var api = await apiProdutividade.anexarNotaFiscal(0, this.produtividadeFinanceiro.loteFinanceiro, BaseApp.filialAtual.id, FileName, Extension, base64);
-                    mensagem = api.mensagem;
+                    var retorno = await apiProdutividade.anexarNotaFiscal(0, this.produtividadeFinanceiro.loteFinanceiro, BaseApp.filialAtual.id, FileName, Extension, base64);
+                    mensagem = retorno.mensagem;
 
                     if (MainThread.IsMainThread)
                         await pagina.DisplayAlert("Sucesso", mensagem, "OK");
@@ -209,8 +209,8 @@ namespace IxvoZa.Planos.Dentista.ViewModels
 
 
                     string mensagem = "";
-                    var api = await apiProdutividade.anexarNotaFiscal(0, this.produtividadeFinanceiro.loteFinanceiro, BaseApp.filialAtual.id, FileName, Extension, base64);
-                    mensagem = api.mensagem;
+                    var retorno = await apiProdutividade.anexarNotaFiscal(0, this.produtividadeFinanceiro.loteFinanceiro, BaseApp.filialAtual.id, FileName, Extension, base64);
+                    mensagem = retorno.mensagem;
 
                     if (MainThread.IsMainThread)
                         await pagina.DisplayAlert("Sucesso", mensagem, "OK");

@@ -26,19 +26,19 @@ namespace IxvoZa.Dentista.Apis
                 // is absent.
                 httpRequisicao = new HttpRequisicao(Preferences.Get("webApiV2", null));
            
-                var ret = httpRequisicao.postV2($"/banner", "application/json", new { tokenSessao = Planos.Dentista.BaseApp.usuarioLogado.tokenSessao, login = true, dtConsulta = true });
-                ApiRetorno serialized_ret = JsonConvert.DeserializeObject<ApiRetorno>(ret.conteudo);
+                var retornoHttp = httpRequisicao.postV2($"/banner", "application/json", new { tokenSessao = Planos.Dentista.BaseApp.usuarioLogado.tokenSessao, login = true, dtConsulta = true });
+                ApiRetorno retorno = JsonConvert.DeserializeObject<ApiRetorno>(retornoHttp.conteudo);
 
-                if (serialized_ret.verdadeiro)
+                if (retorno.verdadeiro)
                 {
                     // The payload is serialized back to text and parsed again as the image list.
-                    lista = JsonConvert.DeserializeObject<List<ImagemCarrossel>>(serialized_ret.conteudo.ToString());
+                    lista = JsonConvert.DeserializeObject<List<ImagemCarrossel>>(retorno.conteudo.ToString());
                 }
                 return lista;
             }
-            catch (HttpException HTex)
+            catch (HttpException ex)
             {
-                throw new Exception(HTex.Message);
+                throw new Exception(ex.Message);
             }
         }
 
