@@ -81,8 +81,11 @@ namespace IxvoZa.Planos.Dentista.ViewModels
                     usuario = BaseApp.usuarioLogado.usuario,
                     codigoFilial = filial.id,
                     trocaFilial = filiais.Count > 1,
-                    biometriaFacialFilial = biometriaFacialFilial
+                    biometriaFacialFilial = biometriaFacialFilial,
+                    isClinica = BaseApp.usuarioLogado.isClinica,
+                    cdCargo = BaseApp.usuarioLogado.cdCargo
                 };
+                BaseApp.filialAtual = filial;
                 await pagina.DisplayAlert("Sucesso", "Clínica alterada com sucesso", "OK");
             }
             catch (Exception e)

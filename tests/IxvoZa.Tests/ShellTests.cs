@@ -206,6 +206,14 @@ namespace IxvoZa.Tests
             Ve(a.app, true, "CLÍNICA ODONTO CENTRO", "ELEGIBILIDADE");
             Assert.Equal(1, BaseApp.filialAtual.id);
             Assert.Equal("joao.silva", BaseApp.usuarioLogado.usuario);
+            // The library page's switch: the chosen clinic becomes the session's, the user keeps its flag and role.
+            a.app.Menu();
+            a.app.Executar(() => { _ = a.app.Pagina.Navigation.PushAsync(new PagTrocarClinica()); });
+            a.app.Esperar();
+            a.app.Responder("2 - CLÍNICA SORRIR NORTE");
+            a.Confirmar("Sucesso\nClínica alterada com sucesso");
+            Assert.Equal(2, BaseApp.filialAtual.id);
+            Assert.Equal((false, 32), (BaseApp.usuarioLogado.isClinica, BaseApp.usuarioLogado.cdCargo));
         }
 
         // Rules the jobs rest on.
